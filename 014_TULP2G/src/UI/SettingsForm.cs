@@ -1,0 +1,151 @@
+#region Using Directives
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+#endregion
+
+namespace TULP2G.UI {
+	/// <summary>
+	/// The one settings dialog of all plug-ins: a control for each option of the plug-in's
+	/// Settings. A LIST is a drop-down whose value is the chosen index, a TEXT a text box, a yes/no
+	/// option a check box, a LABEL shows its value and a BUTTON calls its handler.
+	/// </summary>
+	public class SettingsForm : HelpForm {
+		private System.Windows.Forms.Button ButtonOK;
+		private System.Windows.Forms.Button ButtonCancel;
+		private System.Windows.Forms.ToolTip tt;
+		
+		private IPlugin _plugin;
+		private Control[] _controls;
+		
+		public SettingsForm(IPlugin Plugin) {
+			_plugin = Plugin;
+			Option[] options = Plugin.Settings == null ? new Option[0] : Plugin.Settings;
+			_controls = new Control[options.Length];
+			
+			int y = 8;
+			for (int i = 0; i < options.Length; i++) {
+				Option o = options[i];
+				Control c;
+				if (o.Type == OptionType.BUTTON) {
+					c = new Button();
+					c.Text = o.Name;
+					c.Click += new EventHandler(Handler_Event);
+				} else {
+					Label name = new Label();
+					name.Location = new Point(8, y + 4);
+					name.Size = new Size(144, 16);
+					name.Text = o.Name;
+					this.Controls.Add(name);
+					if (o.EnteredValue is bool) {
+						c = new CheckBox();
+					} else if (o.Type == OptionType.LIST) {
+						ComboBox list = new ComboBox();
+						list.DropDownStyle = ComboBoxStyle.DropDownList;
+						list.Items.AddRange(o.Values);
+						list.SelectionChangeCommitted += new EventHandler(Handler_Event);
+						c = list;
+					} else if (o.Type == OptionType.TEXT) {
+						c = new TextBox();
+					} else {
+						c = new Label();
+					}
+				}
+				c.Name = "Option" + i;
+				c.Tag = o;
+				c.Location = new Point(160, y);
+				c.Size = new Size(224, c is Button ? 23 : 21);
+				this.Controls.Add(c);
+				_controls[i] = c;
+				y += 28;
+			}
+			
+			this.ButtonOK = new Button();
+			this.ButtonOK.Name = "ButtonOK";
+			this.ButtonOK.Text = "&OK";
+			this.ButtonOK.DialogResult = DialogResult.OK;
+			this.ButtonOK.Location = new Point(228, y + 8);
+			this.ButtonCancel = new Button();
+			this.ButtonCancel.Name = "ButtonCancel";
+			this.ButtonCancel.Text = "&Cancel";
+			this.ButtonCancel.DialogResult = DialogResult.Cancel;
+			this.ButtonCancel.Location = new Point(312, y + 8);
+			this.Controls.Add(this.ButtonOK);
+			this.Controls.Add(this.ButtonCancel);
+			this.AcceptButton = this.ButtonOK;
+			this.CancelButton = this.ButtonCancel;
+			this.ClientSize = new Size(392, y + 40);
+			this.FormBorderStyle = FormBorderStyle.FixedDialog;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.ShowInTaskbar = false;
+			this.StartPosition = FormStartPosition.CenterParent;
+			this.Name = "SettingsForm";
+			this.Text = "Settings of " + Plugin.DisplayName;
+			this.FormClosing += new FormClosingEventHandler(SettingsForm_FormClosing);
+			
+			_plugin.DisplaySettings();
+			LoadValues(false);
+			
+			this.tt = new ToolTip();
+			Framework.GetFramework().SetLocalizedText(this, this.tt, "GUI.SettingsForm");
+			this.HelpName = this.Name;
+		}
+		
+		/// <summary>
+		/// Shows the values of the options: all of them, or only those of the labels.
+		/// </summary>
+		private void LoadValues(bool LabelsOnly) {
+			foreach (Control c in _controls) {
+				Option o = (Option)c.Tag;
+				if (c is CheckBox) {
+					if (!LabelsOnly) ((CheckBox)c).Checked = (bool)o.EnteredValue;
+				} else if (c is ComboBox) {
+					if (!LabelsOnly) ((ComboBox)c).SelectedIndex = Convert.ToInt32(o.EnteredValue);
+				} else if (c is TextBox) {
+					if (!LabelsOnly) c.Text = Convert.ToString(o.EnteredValue);
+				} else if (c is Label) {
+					c.Text = Convert.ToString(o.EnteredValue);
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Writes the values the user entered back to the options.
+		/// </summary>
+		private void SaveValues() {
+			foreach (Control c in _controls) {
+				Option o = (Option)c.Tag;
+				if (c is CheckBox) {
+					o.EnteredValue = ((CheckBox)c).Checked;
+				} else if (c is ComboBox) {
+					o.EnteredValue = ((ComboBox)c).SelectedIndex;
+				} else if (c is TextBox) {
+					o.EnteredValue = c.Text;
+				}
+			}
+		}
+		
+		/// <summary>
+		/// A button or a list choice calls the option's handler; when it returns true the
+		/// controls are reloaded from the options, else only the labels are.
+		/// </summary>
+		private void Handler_Event(object sender, EventArgs e) {
+			Option o = (Option)((Control)sender).Tag;
+			if (o.Handler != null) {
+				LoadValues(!o.Handler());
+			}
+		}
+		
+		/// <summary>
+		/// OK writes the values back before the plug-in checks them; a plug-in that refuses keeps
+		/// the dialog open.
+		/// </summary>
+		private void SettingsForm_FormClosing(object sender, FormClosingEventArgs e) {
+			if (DialogResult == DialogResult.OK) {
+				SaveValues();
+			}
+			e.Cancel = !_plugin.CloseSettings(DialogResult);
+		}
+	}
+}
