@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration;
+using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using TULP2G.Output;
@@ -20,15 +21,36 @@ namespace TULP2G
 		private PluginLoader pluginLoader;
 		private Case currentCase = new Case();
 		private Investigation currentInvestigation;
+		/// <summary>
+		/// The texts of the language file by key.
+		/// </summary>
+		private Hashtable language = new Hashtable();
+		/// <summary>
+		/// Every key met so far, with its text and its LanguageElementType.
+		/// </summary>
+		private SortedList keysMet = new SortedList();
+		private XmlDocument help;
 
 		/// <summary>
-		/// Reads the settings from the program's config file (appSettings).
+		/// Reads the settings from the program's config file (appSettings) and loads the language
+		/// file that the setting "languagefile" names.
 		/// </summary>
 		private Framework()
 		{
-			Configuration config = ConfigurationManager.OpenExeConfiguration(typeof(Framework).Assembly.Location);
+			Configuration config = ConfigurationManager.OpenExeConfiguration(
+				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(typeof(Framework).Assembly.Location)));
 			foreach (KeyValueConfigurationElement setting in config.AppSettings.Settings)
 				settings[setting.Key] = setting.Value;
+			if (settings["languagefile"] != null)
+				LoadLanguage(DataFile("languagefile"));
+		}
+
+		/// <summary>
+		/// The path of the data file a setting names, relative to the program's folder.
+		/// </summary>
+		private string DataFile(string setting)
+		{
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, (string)settings[setting]);
 		}
 
 		/// <summary>
@@ -177,6 +199,7 @@ namespace TULP2G
 
 		public void CreateErrorItem(string name, string message, ErrorClass errorClass, ErrorSeverity severity)
 		{
+			message = Localize(name, message, LanguageElementType.ErrorMessage);
 			AddItem(new InvErrorItem(name, message, errorClass, severity));
 			lock (this)
 			{
@@ -186,23 +209,132 @@ namespace TULP2G
 
 		public string GetLocalizedString(string key, string defaultText)
 		{
-			return defaultText;
+			return Localize(key, defaultText, LanguageElementType.ControlText);
 		}
 		#endregion
 
 		#region Help and localization
 		/// <summary>
-		/// Sets the texts and tool tips of a form and its controls from the keys under the prefix.
+		/// Returns the text of the language file for the key, else the given text, and records the
+		/// key with the text returned.
 		/// </summary>
-		public void SetLocalizedText(Form form, ToolTip toolTip, string prefix)
+		private string Localize(string key, string text, LanguageElementType type)
 		{
+			if (key == null || key.Length == 0)
+				return text;
+			lock (keysMet)
+			{
+				if (language.ContainsKey(key))
+					text = (string)language[key];
+				keysMet[key] = new object[] { text, type };
+			}
+			return text;
 		}
 
 		/// <summary>
-		/// Shows the help of a form's control, else of the form.
+		/// Loads a language file: Entry elements with a Key attribute and the text.
+		/// </summary>
+		public void LoadLanguage(string file)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			language.Clear();
+			foreach (XmlElement entry in doc.DocumentElement.SelectNodes("Entry"))
+				language[entry.GetAttribute("Key")] = entry.InnerText;
+		}
+
+		/// <summary>
+		/// Writes every key met so far with its text and type as a language file.
+		/// </summary>
+		public void WriteLanguageFile(string file)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
+			XmlElement root = doc.CreateElement("Language");
+			doc.AppendChild(root);
+			lock (keysMet)
+			{
+				foreach (DictionaryEntry met in keysMet)
+				{
+					XmlElement entry = doc.CreateElement("Entry");
+					entry.SetAttribute("Key", (string)met.Key);
+					entry.SetAttribute("Type", ((object[])met.Value)[1].ToString());
+					entry.InnerText = (string)((object[])met.Value)[0];
+					root.AppendChild(entry);
+				}
+			}
+			doc.Save(file);
+		}
+
+		/// <summary>
+		/// Sets the text of the form (key: the prefix) and the text (prefix.Name) and tool tip
+		/// (prefix.Name.ToolTip) of each of its controls, nested ones too, from the language file.
+		/// A text without a key stays as it is. Text and list boxes hold the user's data, not
+		/// texts of the program.
+		/// </summary>
+		public void SetLocalizedText(Form form, ToolTip toolTip, string prefix)
+		{
+			form.Text = Localize(prefix, form.Text, LanguageElementType.ControlText);
+			SetLocalizedText(form.Controls, toolTip, prefix);
+		}
+
+		private void SetLocalizedText(Control.ControlCollection controls, ToolTip toolTip, string prefix)
+		{
+			foreach (Control c in controls)
+			{
+				if (c.Name.Length == 0)
+					continue;
+				string key = prefix + "." + c.Name;
+				if (c.Text.Length > 0 && !(c is TextBoxBase) && !(c is ListControl))
+					c.Text = Localize(key, c.Text, LanguageElementType.ControlText);
+				string tip = toolTip.GetToolTip(c);
+				if (tip.Length > 0 || language.ContainsKey(key + ".ToolTip"))
+					toolTip.SetToolTip(c, Localize(key + ".ToolTip", tip, LanguageElementType.ControlText));
+				SetLocalizedText(c.Controls, toolTip, prefix);
+			}
+		}
+
+		/// <summary>
+		/// Shows, in a window the form owns, the help text of the form's control, else of the
+		/// form, from the help file that the setting "helpfile" names: Topic elements with the
+		/// form's help name in Form and, for a control, its name in Control.
 		/// </summary>
 		public void LaunchHelp(Form form, string helpName, string controlName, bool standalone)
 		{
+			if (help == null)
+			{
+				help = new XmlDocument();
+				help.Load(DataFile("helpfile"));
+			}
+			string text = null;
+			foreach (XmlElement topic in help.DocumentElement.SelectNodes("Topic"))
+			{
+				if (topic.GetAttribute("Form") != helpName)
+					continue;
+				if (controlName != null && topic.GetAttribute("Control") == controlName)
+				{
+					text = topic.InnerText;
+					break;
+				}
+				if (!topic.HasAttribute("Control"))
+					text = topic.InnerText;
+			}
+			if (text == null)
+				text = GetLocalizedString("GUI.Help.NoHelp", "There is no help for this part of the program.");
+
+			Form window = new Form();
+			TextBox box = new TextBox();
+			box.Multiline = true;
+			box.ReadOnly = true;
+			box.WordWrap = true;
+			box.Dock = DockStyle.Fill;
+			box.Text = text.Trim();
+			window.Controls.Add(box);
+			window.Name = "HelpWindow";
+			window.Text = GetLocalizedString("GUI.Help.Title", "Help") + " - " + form.Text;
+			window.ClientSize = new System.Drawing.Size(360, 200);
+			window.StartPosition = FormStartPosition.CenterParent;
+			window.Show(form);
 		}
 		#endregion
 	}

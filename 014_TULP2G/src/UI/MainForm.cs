@@ -66,6 +66,21 @@ namespace TULP2G.UI {
 		}
 		
 		/// <summary>
+		/// Starts the form for Localization
+		/// </summary>
+		/// <param name="Runmode"></param>
+		public MainForm(string Runmode) {
+			InitializeComponent();
+			
+			switch (Runmode) {
+				case "localize":
+					tt = new ToolTip();
+					Framework.GetFramework().SetLocalizedText(this, this.tt, "GUI.MainForm");
+					break;
+			}
+		}
+		
+		/// <summary>
 		/// Lists the plug-ins of a kind, the default one chosen, else the first.
 		/// </summary>
 		private void FillList(ComboBox Combo, PluginTypes Type) {

@@ -19,6 +19,12 @@ namespace TULP2G.UI {
 		private Control[] _controls;
 		
 		public SettingsForm(IPlugin Plugin) {
+			InitializeComponent();
+			this.tt = new ToolTip();
+			Framework.GetFramework().SetLocalizedText(this, this.tt, "GUI.SettingsForm");
+			this.HelpName = this.Name;
+			this.Text += Plugin.DisplayName;
+			
 			_plugin = Plugin;
 			Option[] options = Plugin.Settings == null ? new Option[0] : Plugin.Settings;
 			_controls = new Control[options.Length];
@@ -59,37 +65,67 @@ namespace TULP2G.UI {
 				_controls[i] = c;
 				y += 28;
 			}
-			
-			this.ButtonOK = new Button();
-			this.ButtonOK.Name = "ButtonOK";
-			this.ButtonOK.Text = "&OK";
-			this.ButtonOK.DialogResult = DialogResult.OK;
-			this.ButtonOK.Location = new Point(228, y + 8);
-			this.ButtonCancel = new Button();
-			this.ButtonCancel.Name = "ButtonCancel";
-			this.ButtonCancel.Text = "&Cancel";
-			this.ButtonCancel.DialogResult = DialogResult.Cancel;
-			this.ButtonCancel.Location = new Point(312, y + 8);
-			this.Controls.Add(this.ButtonOK);
-			this.Controls.Add(this.ButtonCancel);
-			this.AcceptButton = this.ButtonOK;
-			this.CancelButton = this.ButtonCancel;
+			this.ButtonOK.Top = y + 8;
+			this.ButtonCancel.Top = y + 8;
 			this.ClientSize = new Size(392, y + 40);
-			this.FormBorderStyle = FormBorderStyle.FixedDialog;
-			this.MaximizeBox = false;
-			this.MinimizeBox = false;
-			this.ShowInTaskbar = false;
-			this.StartPosition = FormStartPosition.CenterParent;
-			this.Name = "SettingsForm";
-			this.Text = "Settings of " + Plugin.DisplayName;
 			this.FormClosing += new FormClosingEventHandler(SettingsForm_FormClosing);
 			
 			_plugin.DisplaySettings();
 			LoadValues(false);
+		}
+		
+		/// <summary>
+		/// Starts the form for Localization
+		/// </summary>
+		/// <param name="Runmode"></param>
+		public SettingsForm(string Runmode) {
+			InitializeComponent();
 			
-			this.tt = new ToolTip();
-			Framework.GetFramework().SetLocalizedText(this, this.tt, "GUI.SettingsForm");
-			this.HelpName = this.Name;
+			switch (Runmode) {
+				case "localize":
+					tt = new ToolTip();
+					Framework.GetFramework().SetLocalizedText(this, this.tt, "GUI.SettingsForm");
+					break;
+			}
+		}
+		
+		private void InitializeComponent() {
+			this.ButtonOK = new System.Windows.Forms.Button();
+			this.ButtonCancel = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			// 
+			// ButtonOK
+			// 
+			this.ButtonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.ButtonOK.Location = new System.Drawing.Point(228, 8);
+			this.ButtonOK.Name = "ButtonOK";
+			this.ButtonOK.TabIndex = 100;
+			this.ButtonOK.Text = "&OK";
+			// 
+			// ButtonCancel
+			// 
+			this.ButtonCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.ButtonCancel.Location = new System.Drawing.Point(312, 8);
+			this.ButtonCancel.Name = "ButtonCancel";
+			this.ButtonCancel.TabIndex = 101;
+			this.ButtonCancel.Text = "&Cancel";
+			// 
+			// SettingsForm
+			// 
+			this.AcceptButton = this.ButtonOK;
+			this.CancelButton = this.ButtonCancel;
+			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.ClientSize = new System.Drawing.Size(392, 40);
+			this.Controls.Add(this.ButtonOK);
+			this.Controls.Add(this.ButtonCancel);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "SettingsForm";
+			this.ShowInTaskbar = false;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+			this.Text = "Settings of ";
+			this.ResumeLayout(false);
 		}
 		
 		/// <summary>
