@@ -32,11 +32,14 @@ namespace TULP2G
 		private XmlDocument help;
 
 		/// <summary>
-		/// Reads the settings from the program's config file (appSettings) and loads the language
-		/// file that the setting "languagefile" names.
+		/// Records the program's folder as its plug-in folder in the registry, reads the settings
+		/// from the program's config file (appSettings) and loads the language file that the
+		/// setting "languagefile" names.
 		/// </summary>
 		private Framework()
 		{
+			Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\DRADENOR\TULP2G").SetValue(
+				"PluginDirectory", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
 			Configuration config = ConfigurationManager.OpenExeConfiguration(
 				Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(typeof(Framework).Assembly.Location)));
 			foreach (KeyValueConfigurationElement setting in config.AppSettings.Settings)

@@ -290,30 +290,40 @@ namespace TULP2G.UI {
 		}
 		
 		/// <summary>
-		/// Opens the settings dialog of the plug-in chosen beside the button.
+		/// Opens the settings dialog of the plug-in chosen beside the button. The protocol
+		/// plug-in gets the communication plug-in first, so that its settings can use the link.
 		/// </summary>
 		private void ButtonSettings_Click(object sender, EventArgs e) {
 			ComboBox combo = sender == ButtonProtocolSettings ? ComboProtocol : ComboCommunication;
-			if (combo.SelectedItem != null) {
+			if (combo.SelectedItem != null && (combo == ComboCommunication || HandOverCommunication())) {
 				new SettingsForm(((Plugin)combo.SelectedItem).Reference).ShowDialog(this);
 			}
+		}
+		
+		/// <summary>
+		/// Hands the chosen communication plug-in to the chosen protocol plug-in where it uses
+		/// one; false when none is chosen.
+		/// </summary>
+		private bool HandOverCommunication() {
+			IProtocolPlugin protocol = (IProtocolPlugin)((Plugin)ComboProtocol.SelectedItem).Reference;
+			if (protocol.UsesCommunicationPlugin) {
+				if (ComboCommunication.SelectedItem == null) {
+					MessageBox.Show(this, Framework.GetFramework().GetLocalizedString("GUI.MainForm.NoCommunication", "Choose a communication plug-in."), this.Text);
+					return false;
+				}
+				protocol.CommunicationPlugin = (ICommunicationPlugin)((Plugin)ComboCommunication.SelectedItem).Reference;
+			}
+			return true;
 		}
 		
 		/// <summary>
 		/// Runs the protocol plug-in into a new investigation, which is locked when the run ends.
 		/// </summary>
 		private void ButtonRun_Click(object sender, EventArgs e) {
-			if (ComboProtocol.SelectedItem == null) {
+			if (ComboProtocol.SelectedItem == null || !HandOverCommunication()) {
 				return;
 			}
 			IProtocolPlugin protocol = (IProtocolPlugin)((Plugin)ComboProtocol.SelectedItem).Reference;
-			if (protocol.UsesCommunicationPlugin) {
-				if (ComboCommunication.SelectedItem == null) {
-					MessageBox.Show(this, Framework.GetFramework().GetLocalizedString("GUI.MainForm.NoCommunication", "Choose a communication plug-in."), this.Text);
-					return;
-				}
-				protocol.CommunicationPlugin = (ICommunicationPlugin)((Plugin)ComboCommunication.SelectedItem).Reference;
-			}
 			if (!protocol.IsReset) {
 				protocol.Reset();
 			}
@@ -383,6 +393,7 @@ namespace TULP2G.UI {
 					fw.CreateErrorItem("GUI.MainForm.JobError", ex.Message, ErrorClass.Unknown, ErrorSeverity.Exception);
 				}
 			});
+			Plugin.CurrentProgress.Cancel = false;
 			ProgressForm form = new ProgressForm(thread, Plugin);
 			thread.Start();
 			form.ShowDialog(this);
