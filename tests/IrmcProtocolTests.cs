@@ -20,7 +20,7 @@ namespace TULP2G.Tests
 		{
 			ProtocolPlugin irmc = ObexTests.Loaded<ProtocolPlugin>(PluginTypes.Protocol);
 			irmc.Settings[0].EnteredValue = level;
-			return ObexTests.Run(irmc, ObexTests.Phone(files));
+			return ObexTests.Run(irmc, ObexTests.Socket(ObexTests.Phone(files)));
 		}
 
 		private static string Content(Hashtable items, string name)

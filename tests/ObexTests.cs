@@ -37,14 +37,22 @@ namespace TULP2G.Tests
 		}
 
 		/// <summary>
-		/// Runs a protocol plug-in through the SocketPort over the folder into a new investigation,
-		/// as the main window does, and returns its items by name (error items by message).
+		/// The SocketPort over the folder.
 		/// </summary>
-		internal static Hashtable Run(IProtocolPlugin protocol, string folder)
+		internal static SocketPort Socket(string folder)
 		{
 			SocketPort socket = Loaded<SocketPort>(PluginTypes.Communication);
 			socket.Settings[0].EnteredValue = folder;
-			protocol.CommunicationPlugin = socket;
+			return socket;
+		}
+
+		/// <summary>
+		/// Runs a protocol plug-in through the communication plug-in into a new investigation, as
+		/// the main window does, and returns its items by name (error items by message).
+		/// </summary>
+		internal static Hashtable Run(IProtocolPlugin protocol, ICommunicationPlugin comm)
+		{
+			protocol.CommunicationPlugin = comm;
 			Framework fw = Framework.GetFramework();
 			Investigation inv = fw.StartInvestigation("Run", "Examiner");
 			try
@@ -73,7 +81,7 @@ namespace TULP2G.Tests
 		{
 			string big = new string('x', 3000) + "end";
 			string phone = Phone("Pictures/a.txt", "first", "Pictures/Sub/b.txt", "second", "big.txt", big);
-			Hashtable items = Run(Loaded<TULP2G.Protocol.OBEX.ProtocolPlugin>(PluginTypes.Input), phone);
+			Hashtable items = Run(Loaded<TULP2G.Protocol.OBEX.ProtocolPlugin>(PluginTypes.Input), Socket(phone));
 
 			Assert.Equal("first", Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.Pictures\\a.txt"));
 			Assert.Equal("second", Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.Pictures\\Sub\\b.txt"));
@@ -91,7 +99,7 @@ namespace TULP2G.Tests
 			obex.CurrentProgress.Cancel = true;
 			try
 			{
-				Hashtable items = Run(obex, Phone("a.txt", "first", "Sub/b.txt", "second"));
+				Hashtable items = Run(obex, Socket(Phone("a.txt", "first", "Sub/b.txt", "second")));
 				Assert.Single(items);
 				Assert.Equal("Process cancelled", obex.CurrentProgress.StatusMessage);
 			}
@@ -105,9 +113,7 @@ namespace TULP2G.Tests
 		public void TestConnectionShowsOkForTheFolderAndTheErrorForAWrongService()
 		{
 			TULP2G.Protocol.OBEX.ProtocolPlugin obex = Loaded<TULP2G.Protocol.OBEX.ProtocolPlugin>(PluginTypes.Input);
-			SocketPort socket = Loaded<SocketPort>(PluginTypes.Communication);
-			socket.Settings[0].EnteredValue = Phone("a.txt", "first");
-			obex.CommunicationPlugin = socket;
+			obex.CommunicationPlugin = Socket(Phone("a.txt", "first"));
 			try
 			{
 				obex.Settings[0].Handler();

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace TULP2G.Protocol.AT_ETSI
+namespace TULP2G.Interface
 {
 	/// <summary>
 	/// Thrown when the user cancels through the progress object, so callers can tell it apart from

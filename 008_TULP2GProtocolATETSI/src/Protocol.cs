@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using TULP2G.Input;
 using TULP2G.Toolkit;
+using TULP2G.Interface;
 
 namespace TULP2G.Protocol.AT_ETSI
 {
@@ -85,8 +86,9 @@ namespace TULP2G.Protocol.AT_ETSI
 
 					curSend ++;
 					// Each resend is preceded by ATZ. ResetPhone restores req.Command afterwards,
-					// so the same command goes out again.
+					// so the same command goes out again; the reply to ATZ is not part of its reply.
 					ResetPhone();
+					resp.Clear();
 					if (!req.Execute(this)) throw new AppSendException("Request error at command " + req.Command);
 					if (resp.Execute(this))
 						return;
