@@ -11,18 +11,14 @@ namespace TULP2G.Tests
 	public class IrmcConversionTests
 	{
 		/// <summary>
-		/// Converts one item, as CommandIRMC stores it, through the framework's conversion step
-		/// with the IrMC plug-in, and returns its report item (null when it was not converted).
+		/// Converts one item through the framework's conversion step with the plug-in, and returns
+		/// its report item (null when it was not converted).
 		/// </summary>
-		private static XmlElement Convert(string name, string content)
+		internal static XmlElement ReportItem(IConversionPlugin plugin, InvItem item)
 		{
-			Investigation inv = new Investigation("IrMC", "Examiner");
-			inv.Add(new InvItem("Protocol.IRMC.ProtocolPlugin." + name, content, "IRMC", StorageTypes.EXTERNAL_STORAGE, ItemTypes.BINARY));
-			IConversionPlugin irmc = null;
-			foreach (Plugin p in Framework.GetFramework().PluginLoader.GetPlugins(new PluginTypes[] { PluginTypes.Conversion }))
-				if (p.Reference is ConversionPlugin)
-					irmc = (IConversionPlugin)p.Reference;
-			Framework.GetFramework().CreateReport(new IConversionPlugin[] { irmc }, new Investigation[] { inv });
+			Investigation inv = new Investigation("Conversion", "Examiner");
+			inv.Add(item);
+			Framework.GetFramework().CreateReport(new IConversionPlugin[] { plugin }, new Investigation[] { inv });
 			foreach (IInvItem itm in Framework.GetFramework().CurrentCase.CaseItems)
 			{
 				if (itm.Name == "Report")
@@ -33,6 +29,15 @@ namespace TULP2G.Tests
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Converts one item, as CommandIRMC stores it, with the IrMC plug-in.
+		/// </summary>
+		private static XmlElement Convert(string name, string content)
+		{
+			return ReportItem(ObexTests.Loaded<ConversionPlugin>(PluginTypes.Conversion),
+				new InvItem("Protocol.IRMC.ProtocolPlugin." + name, content, "IRMC", StorageTypes.EXTERNAL_STORAGE, ItemTypes.BINARY));
 		}
 
 		private static string Text(XmlElement item, string path)

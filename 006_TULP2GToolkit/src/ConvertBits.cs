@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace TULP2G.Toolkit
@@ -130,24 +131,22 @@ namespace TULP2G.Toolkit
 		}
 
 		/// <summary>
-		/// A readable view of raw bytes: their text when they are UCS2 (UTF-16 big endian) of
-		/// printable characters, else their hex digits, a space between bytes.
+		/// A readable view of raw bytes: their text when they are UCS2 (UTF-16 big endian; a last
+		/// odd byte and trailing nulls left out) of printable characters, else their hex digits,
+		/// a space between bytes.
 		/// </summary>
 		public static string ViewHex(byte[] bytes)
 		{
-			if (bytes.Length % 2 == 0 && bytes.Length > 0)
+			string text = Encoding.BigEndianUnicode.GetString(bytes, 0, bytes.Length & ~1).TrimEnd('\0');
+			bool printable = text.Length > 0;
+			foreach (char c in text)
 			{
-				string text = Encoding.BigEndianUnicode.GetString(bytes);
-				bool printable = true;
-				foreach (char c in text)
-				{
-					if (char.IsControl(c) && c != '\r' && c != '\n')
-						printable = false;
-				}
-				if (printable)
-					return text;
+				UnicodeCategory category = char.GetUnicodeCategory(c);
+				if ((char.IsControl(c) && c != '\r' && c != '\n') || category == UnicodeCategory.Surrogate
+					|| category == UnicodeCategory.PrivateUse || category == UnicodeCategory.OtherNotAssigned)
+					printable = false;
 			}
-			return BitConverter.ToString(bytes).Replace("-", " ");
+			return printable ? text : BitConverter.ToString(bytes).Replace("-", " ");
 		}
 
 		/// <summary>
