@@ -60,9 +60,9 @@ namespace TULP2G.Tests
 			Hashtable items = RunWithScript(true);
 			Assert.Equal("AT+CGMI::\r\nNokia\r\n\r\nOK\r\n", Item(items, "CGMI"));
 			Assert.Equal("AT+CCLK?::\r\n+CCLK: \"04/03/07,10:15:00+04\"\r\n\r\nOK\r\n", Item(items, "CCLK"));
-			Assert.Contains("AT+CLCK=\"AO\",2::\r\n+CLCK: 0,1\r\n\r\n+CLCK: 1,4\r\n\r\nOK\r\n", Item(items, "CLCK"));
+			Assert.Contains("AT+CLCK=\"AO\",2::\r\n+CLCK: 0,1\r\n+CLCK: 1,4\r\n\r\nOK\r\n", Item(items, "CLCK"));
 			Assert.Contains("AT+CPBR=1,250::\r\n+CPBR: 1,\"0612345678\",129,\"John\"\r\n", Item(items, "CPBR.SM"));
-			Assert.Contains("AT+CMGL=4::\r\n+CMGL: 1,1,,28\r\n\r\n07917283010010F5040BC87238880900F10000993092516195800AE8329BFD4697D9EC37", Item(items, "CMGL.SM"));
+			Assert.Contains("AT+CMGL=4::\r\n+CMGL: 1,1,,28\r\n07917283010010F5040BC87238880900F10000993092516195800AE8329BFD4697D9EC37", Item(items, "CMGL.SM"));
 			Assert.Equal("AT_ETSI", ((IInvItem)items[ProtocolPlugin.ROOTNODE_NAME + ".CGMI"]).DataType);
 
 			// AT+CGMR answered ERROR: an error item, and the run went on.
