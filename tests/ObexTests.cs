@@ -16,7 +16,7 @@ namespace TULP2G.Tests
 		internal static T Loaded<T>(PluginTypes type)
 		{
 			foreach (Plugin p in Framework.GetFramework().PluginLoader.GetPlugins(new PluginTypes[] { type }))
-				if (p.Reference is T)
+				if (p.Reference.GetType() == typeof(T))
 					return (T)p.Reference;
 			throw new InvalidOperationException(typeof(T).Name + " not loaded");
 		}

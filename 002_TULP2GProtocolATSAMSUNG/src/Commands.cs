@@ -87,7 +87,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 			}
 			catch(ApplicationException ex)
 			{
-				throw new TULP2G.Interface.FrameworkException("", ex.Message);
+				throw new TULP2G.FrameworkException("", ex.Message);
 			}
 			// Reached only when the list runs out; Execute then raises a CodecNotFound error.
 			return false;
@@ -109,7 +109,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 			//Set the char codecs
 			if((charCodec == null) && (!SetCharCodec(p)))
 			{
-				throw new TULP2G.Interface.FrameworkException("CodecNotFound", "Codec not found", TULP2G.Output.ErrorClass.Communication, TULP2G.Output.ErrorSeverity.Serious);
+				throw new TULP2G.FrameworkException("CodecNotFound", "Codec not found", TULP2G.Output.ErrorClass.Communication, TULP2G.Output.ErrorSeverity.Serious);
 			}
 
 			//Set the char codec for the protocol object

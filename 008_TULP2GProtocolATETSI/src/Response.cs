@@ -21,6 +21,17 @@ namespace TULP2G.Protocol.AT_ETSI
 		private MemoryStream received = new MemoryStream();
 		private int retry;
 		private int timeout;
+		private bool paged;
+
+		/// <summary>
+		/// Whether the phone answers in pages: a page that ends without a final result code is
+		/// complete when no more comes, and the next is asked for with "##>".
+		/// </summary>
+		public bool Paged
+		{
+			get { return paged; }
+			set { paged = value; }
+		}
 
 		/// <summary>
 		/// How many times an empty read is tried again.
@@ -67,8 +78,8 @@ namespace TULP2G.Protocol.AT_ETSI
 		}
 
 		/// <summary>
-		/// Reads through the communication plug-in until the reply ends in a final result code;
-		/// an empty read waits Timeout and is tried again, Retry times.
+		/// Reads through the communication plug-in until the reply ends in a final result code, or
+		/// a page has come; an empty read waits Timeout and is tried again, Retry times.
 		/// </summary>
 		/// <returns>True when a final result code came.</returns>
 		public bool Execute(Protocol p)
@@ -84,6 +95,8 @@ namespace TULP2G.Protocol.AT_ETSI
 					if (FinalResult.IsMatch(Data))
 						return true;
 				}
+				else if (paged && received.Length > 0)
+					return true;
 				else if (tries++ < retry)
 					Thread.Sleep(timeout);
 				else

@@ -36,6 +36,7 @@ namespace TULP2G.UI {
 		private System.Windows.Forms.ListBox ListInvestigations;
 		private System.Windows.Forms.GroupBox GroupExport;
 		private System.Windows.Forms.Button ButtonConversion;
+		private System.Windows.Forms.Button ButtonConversionSettings;
 		private System.Windows.Forms.Button ButtonInvestigations;
 		private System.Windows.Forms.Label LabelExport;
 		private System.Windows.Forms.ComboBox ComboExport;
@@ -115,6 +116,7 @@ namespace TULP2G.UI {
 			this.ListInvestigations = new System.Windows.Forms.ListBox();
 			this.GroupExport = new System.Windows.Forms.GroupBox();
 			this.ButtonConversion = new System.Windows.Forms.Button();
+			this.ButtonConversionSettings = new System.Windows.Forms.Button();
 			this.ButtonInvestigations = new System.Windows.Forms.Button();
 			this.LabelExport = new System.Windows.Forms.Label();
 			this.ComboExport = new System.Windows.Forms.ComboBox();
@@ -226,21 +228,27 @@ namespace TULP2G.UI {
 			// GroupExport
 			// 
 			this.GroupExport.Controls.AddRange(new Control[] {
-				this.ButtonConversion, this.ButtonInvestigations, this.LabelExport, this.ComboExport, this.ButtonExport});
+				this.ButtonConversion, this.ButtonConversionSettings, this.ButtonInvestigations, this.LabelExport, this.ComboExport, this.ButtonExport});
 			this.GroupExport.Location = new System.Drawing.Point(8, 376);
 			this.GroupExport.Name = "GroupExport";
 			this.GroupExport.Size = new System.Drawing.Size(464, 88);
 			this.GroupExport.Text = "Report and export";
 			this.ButtonConversion.Location = new System.Drawing.Point(112, 20);
 			this.ButtonConversion.Name = "ButtonConversion";
-			this.ButtonConversion.Size = new System.Drawing.Size(160, 23);
+			this.ButtonConversion.Size = new System.Drawing.Size(140, 23);
 			this.ButtonConversion.TabIndex = 11;
 			this.ButtonConversion.Text = "&Conversion plug-ins...";
 			this.ButtonConversion.Click += new System.EventHandler(this.ButtonConversion_Click);
-			this.ButtonInvestigations.Location = new System.Drawing.Point(280, 20);
+			this.ButtonConversionSettings.Location = new System.Drawing.Point(256, 20);
+			this.ButtonConversionSettings.Name = "ButtonConversionSettings";
+			this.ButtonConversionSettings.Size = new System.Drawing.Size(76, 23);
+			this.ButtonConversionSettings.TabIndex = 12;
+			this.ButtonConversionSettings.Text = "Settings...";
+			this.ButtonConversionSettings.Click += new System.EventHandler(this.ButtonConversionSettings_Click);
+			this.ButtonInvestigations.Location = new System.Drawing.Point(340, 20);
 			this.ButtonInvestigations.Name = "ButtonInvestigations";
-			this.ButtonInvestigations.Size = new System.Drawing.Size(172, 23);
-			this.ButtonInvestigations.TabIndex = 12;
+			this.ButtonInvestigations.Size = new System.Drawing.Size(112, 23);
+			this.ButtonInvestigations.TabIndex = 13;
 			this.ButtonInvestigations.Text = "&Investigations...";
 			this.ButtonInvestigations.Click += new System.EventHandler(this.ButtonInvestigations_Click);
 			this.LabelExport.Location = new System.Drawing.Point(8, 56);
@@ -251,11 +259,11 @@ namespace TULP2G.UI {
 			this.ComboExport.Location = new System.Drawing.Point(112, 52);
 			this.ComboExport.Name = "ComboExport";
 			this.ComboExport.Size = new System.Drawing.Size(256, 21);
-			this.ComboExport.TabIndex = 13;
+			this.ComboExport.TabIndex = 14;
 			this.ButtonExport.Location = new System.Drawing.Point(376, 51);
 			this.ButtonExport.Name = "ButtonExport";
 			this.ButtonExport.Size = new System.Drawing.Size(76, 23);
-			this.ButtonExport.TabIndex = 14;
+			this.ButtonExport.TabIndex = 15;
 			this.ButtonExport.Text = "&Export...";
 			this.ButtonExport.Click += new System.EventHandler(this.ButtonExport_Click);
 			// 
@@ -344,6 +352,17 @@ namespace TULP2G.UI {
 			SelectConversionForm form = new SelectConversionForm(_conversionList);
 			if (DialogResult.OK == form.ShowDialog(this)) {
 				_conversionList = form.ConversionList;
+			}
+		}
+		
+		/// <summary>
+		/// Opens the settings dialog of each chosen conversion plug-in that has settings.
+		/// </summary>
+		private void ButtonConversionSettings_Click(object sender, EventArgs e) {
+			foreach (Plugin p in _conversionList) {
+				if (p.Reference.Settings != null) {
+					new SettingsForm(p.Reference).ShowDialog(this);
+				}
 			}
 		}
 		
