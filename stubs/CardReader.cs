@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Windows.Forms;
 using TULP2G.Input;
 using TULP2G.Toolkit;
 
@@ -18,7 +17,7 @@ namespace TULP2G.Communication
 	/// under a DF other than the MF need the PIN while it is enabled and not verified.
 	/// </summary>
 	[Plugin(PluginTypes.Communication)]
-	public class CardReader : ICommunicationPlugin
+	public class CardReader : DeviceStandIn, ICommunicationPlugin
 	{
 		private class CardFile
 		{
@@ -32,10 +31,6 @@ namespace TULP2G.Communication
 			public string Fid { get { return Path.Substring(Path.Length - 4); } }
 		}
 
-		private IFrameworkFacade framework;
-		private Option[] options;
-		private Progress progress = new Progress();
-		private CommunicationStatus status = CommunicationStatus.Disconnected;
 		private Hashtable files;
 		private string loadedImage;
 		private DateTime loadedTime;
@@ -51,11 +46,6 @@ namespace TULP2G.Communication
 		private byte[] reply = new byte[0];
 
 		#region ICommunicationPlugin
-		public CommunicationStatus CurrentStatus
-		{
-			get { return status; }
-		}
-
 		/// <summary>
 		/// Powers the card: the MF is selected and the PIN not verified. A card image not read
 		/// yet, or changed since, is read; the PIN tries last, as on a card, until then.
@@ -104,11 +94,6 @@ namespace TULP2G.Communication
 				if (file.Path == "3F00/2F00" && ConvertBits.HexBytes2HexString(file.Content).Contains("A0000000871002"))
 					usim = true;
 			}
-		}
-
-		public void Disconnect()
-		{
-			status = CommunicationStatus.Disconnected;
 		}
 
 		/// <summary>
@@ -339,19 +324,9 @@ namespace TULP2G.Communication
 		#endregion
 
 		#region IPlugin
-		public string DisplayName
+		public override string DisplayName
 		{
 			get { return framework.GetLocalizedString("TULP2G.Communication.CardReader.DisplayName", "Card reader (stand-in: card image)"); }
-		}
-
-		public Option[] Settings
-		{
-			get { return options; }
-		}
-
-		public Progress CurrentProgress
-		{
-			get { return progress; }
 		}
 
 		public void Initialize()
@@ -359,24 +334,6 @@ namespace TULP2G.Communication
 			options = new Option[] {
 				new Option(framework.GetLocalizedString("TULP2G.Communication.CardReader.Image", "Card image"), OptionType.TEXT, "card.txt", null)
 			};
-		}
-
-		public IFrameworkFacade Framework
-		{
-			set { framework = value; }
-		}
-
-		public void Reset()
-		{
-		}
-
-		public void DisplaySettings()
-		{
-		}
-
-		public bool CloseSettings(DialogResult dialogResult)
-		{
-			return true;
 		}
 		#endregion
 	}

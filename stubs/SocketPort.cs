@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
 using TULP2G.Input;
 using TULP2G.Toolkit;
 using TULP2G.Toolkit.OBEX;
@@ -18,7 +17,7 @@ namespace TULP2G.Communication
 	/// DISCONNECT and ABORT. A reply longer than the agreed packet size goes in CONTINUE packets.
 	/// </summary>
 	[Plugin(PluginTypes.Communication)]
-	public class SocketPort : ICommunicationPlugin
+	public class SocketPort : DeviceStandIn, ICommunicationPlugin
 	{
 		/// <summary>
 		/// The largest packet this phone takes.
@@ -28,10 +27,6 @@ namespace TULP2G.Communication
 		private const string IrmcSync = "IRMC-SYNC";
 		private static readonly Guid ObjectPushService = new Guid(0x1105, 0, 0x1000, 0x80, 0, 0, 0x80, 0x5f, 0x9b, 0x34, 0xfb);
 
-		private IFrameworkFacade framework;
-		private Option[] options;
-		private Progress progress = new Progress();
-		private CommunicationStatus status = CommunicationStatus.Disconnected;
 		private Guid service = Guid.Empty;
 		private int connections;
 		private bool connected;
@@ -50,22 +45,12 @@ namespace TULP2G.Communication
 		}
 
 		#region ICommunicationPlugin
-		public CommunicationStatus CurrentStatus
-		{
-			get { return status; }
-		}
-
 		public void Connect()
 		{
 			status = CommunicationStatus.Connected;
 			connected = false;
 			currentFolder = "";
 			pending = null;
-		}
-
-		public void Disconnect()
-		{
-			status = CommunicationStatus.Disconnected;
 		}
 
 		/// <summary>
@@ -214,19 +199,9 @@ namespace TULP2G.Communication
 		#endregion
 
 		#region IPlugin
-		public string DisplayName
+		public override string DisplayName
 		{
 			get { return framework.GetLocalizedString("TULP2G.Communication.SocketPort.DisplayName", "OBEX socket (stand-in: phone folder)"); }
-		}
-
-		public Option[] Settings
-		{
-			get { return options; }
-		}
-
-		public Progress CurrentProgress
-		{
-			get { return progress; }
 		}
 
 		public void Initialize()
@@ -234,24 +209,6 @@ namespace TULP2G.Communication
 			options = new Option[] {
 				new Option(framework.GetLocalizedString("TULP2G.Communication.SocketPort.Folder", "Phone folder"), OptionType.TEXT, "phone", null)
 			};
-		}
-
-		public IFrameworkFacade Framework
-		{
-			set { framework = value; }
-		}
-
-		public void Reset()
-		{
-		}
-
-		public void DisplaySettings()
-		{
-		}
-
-		public bool CloseSettings(DialogResult dialogResult)
-		{
-			return true;
 		}
 		#endregion
 	}
