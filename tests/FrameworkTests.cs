@@ -139,6 +139,11 @@ namespace TULP2G.Tests
 			foreach (IInvItem itm in Framework.GetFramework().CurrentCase.CaseItems)
 				if (itm.Name == "Report") reports++;
 			Assert.Equal(1, reports);
+
+			// A plug-in that fails gives an error item, and the report is still made.
+			report.LoadXml(ReportOf(new IConversionPlugin[] { new FailingConversion(), tagValue }, inv));
+			Assert.Empty(report.DocumentElement.ChildNodes);
+			Assert.Contains("Model: broken", Framework.GetFramework().CurrentErrorText);
 		}
 	}
 }

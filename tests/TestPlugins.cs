@@ -56,4 +56,15 @@ namespace TULP2G.Tests
 			return null;
 		}
 	}
+
+	/// <summary>
+	/// A conversion plug-in that fails on every item.
+	/// </summary>
+	public class FailingConversion : TestPluginBase
+	{
+		public override object Convert(string DataType, object InputData, ref string OutputType)
+		{
+			throw new InvalidCastException("broken");
+		}
+	}
 }

@@ -136,7 +136,8 @@ namespace TULP2G
 		/// <summary>
 		/// Converts every item of the investigations with the first plug-in, in the given order,
 		/// that takes its data type and returns a result, into one XML_REPORT document. The
-		/// document becomes the case item "Report", in place of an earlier one.
+		/// document becomes the case item "Report", in place of an earlier one. A plug-in that
+		/// fails on an item gives an error item instead.
 		/// </summary>
 		public void CreateReport(IConversionPlugin[] conversionPlugins, ICollection investigations)
 		{
@@ -166,6 +167,11 @@ namespace TULP2G
 						catch (FrameworkException ex)
 						{
 							CreateErrorItem(ex.Name, ex.Message, ex.Class, ex.Severity);
+							break;
+						}
+						catch (Exception ex)
+						{
+							CreateErrorItem("TULP2G.Framework.ConversionError", itm.Name + ": " + ex.Message, ErrorClass.Unknown, ErrorSeverity.Exception);
 							break;
 						}
 						if (output != null)
