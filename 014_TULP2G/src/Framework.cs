@@ -136,8 +136,9 @@ namespace TULP2G
 		/// <summary>
 		/// Converts every item of the investigations with the first plug-in, in the given order,
 		/// that takes its data type and returns a result, into one XML_REPORT document. The
-		/// document becomes the case item "Report", in place of an earlier one. A plug-in that
-		/// fails on an item gives an error item instead.
+		/// document becomes the case item "Report", in place of an earlier one. The plug-ins make
+		/// their elements in the document of the Item they are given. A plug-in that fails on an
+		/// item gives an error item instead.
 		/// </summary>
 		public void CreateReport(IConversionPlugin[] conversionPlugins, ICollection investigations)
 		{
@@ -176,7 +177,7 @@ namespace TULP2G
 						}
 						if (output != null)
 						{
-							report.AppendChild(doc.ImportNode((XmlNode)output, true));
+							report.AppendChild((XmlNode)output);
 							break;
 						}
 					}

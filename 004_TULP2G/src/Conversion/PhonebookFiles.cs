@@ -158,14 +158,7 @@ namespace TULP2G.Conversion
 
 		public static List<EmailFile> Parse(PhonebookFile file)
 		{
-			List<EmailFile> files = new List<EmailFile>();
-			foreach (byte[] r in PhonebookParser.GetRecords(file))
-			{
-				EmailFile email = new EmailFile();
-				email.EmailAddress = SimCoding.Alpha(r, 0, r.Length);
-				files.Add(email);
-			}
-			return files;
+			return PhonebookParser.GetRecords(file).ConvertAll(delegate(byte[] r) { EmailFile email = new EmailFile(); email.EmailAddress = SimCoding.Alpha(r, 0, r.Length); return email; });
 		}
 	}
 
@@ -203,14 +196,7 @@ namespace TULP2G.Conversion
 
 		public static List<SneFile> Parse(PhonebookFile file)
 		{
-			List<SneFile> files = new List<SneFile>();
-			foreach (byte[] r in PhonebookParser.GetRecords(file))
-			{
-				SneFile sne = new SneFile();
-				sne.SecondName = SimCoding.Alpha(r, 0, r.Length);
-				files.Add(sne);
-			}
-			return files;
+			return PhonebookParser.GetRecords(file).ConvertAll(delegate(byte[] r) { SneFile sne = new SneFile(); sne.SecondName = SimCoding.Alpha(r, 0, r.Length); return sne; });
 		}
 	}
 
