@@ -79,6 +79,60 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
+		public void SettingsHandlerSeesTypedValuesAndShowsWhatItSets()
+		{
+			MarkingConversion plugin = new MarkingConversion();
+			object seen = null;
+			plugin.Options = new Option[] {
+				new Option("Port", OptionType.TEXT, "COM1", null),
+				new Option("Browse", OptionType.BUTTON, null, delegate
+				{
+					seen = plugin.Options[0].EnteredValue;
+					plugin.Options[2].EnteredValue = "chosen.dtd";
+					return false;
+				}),
+				new Option("File", OptionType.TEXT, "old.dtd", null)
+			};
+			SettingsForm form = new SettingsForm(plugin);
+			string shown = null;
+			ShowWith(form, delegate
+			{
+				form.Controls["Option0"].Text = "COM3";
+				((Button)form.Controls["Option1"]).PerformClick();
+				shown = form.Controls["Option2"].Text;
+				((Button)form.Controls["ButtonOK"]).PerformClick();
+				return true;
+			});
+			Assert.Equal("COM3", seen);
+			Assert.Equal("chosen.dtd", shown);
+			Assert.Equal("chosen.dtd", plugin.Options[2].EnteredValue);
+		}
+
+		[Fact]
+		public void SettingsCancelAfterRefusedOkKeepsTheOldValue()
+		{
+			MarkingConversion plugin = new MarkingConversion();
+			plugin.Accept = false;
+			plugin.Options = new Option[] { new Option("Retry", OptionType.TEXT, "3", null) };
+			SettingsForm form = new SettingsForm(plugin);
+			int clicks = 0;
+			DialogResult result = ShowWith(form, delegate
+			{
+				if (clicks++ == 0)
+				{
+					form.Controls["Option0"].Text = "abc";
+					((Button)form.Controls["ButtonOK"]).PerformClick();
+					return false;
+				}
+				plugin.Accept = true;
+				((Button)form.Controls["ButtonCancel"]).PerformClick();
+				return true;
+			});
+			Assert.Equal(DialogResult.Cancel, result);
+			Assert.Equal("3", plugin.Options[0].EnteredValue);
+		}
+
+		[Fact]
 		public void ProgressFormEndsWithOkOnceTheThreadHasEnded()
 		{
 			MarkingConversion plugin = new MarkingConversion();

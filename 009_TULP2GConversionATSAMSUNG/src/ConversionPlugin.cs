@@ -85,10 +85,7 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			FolderBrowserDialog dlg = new FolderBrowserDialog();
 			dlg.SelectedPath = (string)options[1].EnteredValue;
 			if (DialogResult.OK == dlg.ShowDialog())
-			{
 				options[1].EnteredValue = dlg.SelectedPath;
-				return true;
-			}
 			return false;
 		}
 

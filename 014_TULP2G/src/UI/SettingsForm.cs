@@ -17,6 +17,7 @@ namespace TULP2G.UI {
 		
 		private IPlugin _plugin;
 		private Control[] _controls;
+		private object[] _opened;
 		
 		public SettingsForm(IPlugin Plugin) {
 			InitializeComponent();
@@ -71,7 +72,8 @@ namespace TULP2G.UI {
 			this.FormClosing += new FormClosingEventHandler(SettingsForm_FormClosing);
 			
 			_plugin.DisplaySettings();
-			LoadValues(false);
+			_opened = Array.ConvertAll(options, delegate(Option o) { return o.EnteredValue; });
+			LoadValues();
 		}
 		
 		/// <summary>
@@ -129,17 +131,17 @@ namespace TULP2G.UI {
 		}
 		
 		/// <summary>
-		/// Shows the values of the options: all of them, or only those of the labels.
+		/// Shows the values of the options.
 		/// </summary>
-		private void LoadValues(bool LabelsOnly) {
+		private void LoadValues() {
 			foreach (Control c in _controls) {
 				Option o = (Option)c.Tag;
 				if (c is CheckBox) {
-					if (!LabelsOnly) ((CheckBox)c).Checked = (bool)o.EnteredValue;
+					((CheckBox)c).Checked = (bool)o.EnteredValue;
 				} else if (c is ComboBox) {
-					if (!LabelsOnly) ((ComboBox)c).SelectedIndex = Convert.ToInt32(o.EnteredValue);
+					((ComboBox)c).SelectedIndex = Convert.ToInt32(o.EnteredValue);
 				} else if (c is TextBox) {
-					if (!LabelsOnly) c.Text = Convert.ToString(o.EnteredValue);
+					c.Text = Convert.ToString(o.EnteredValue);
 				} else if (c is Label) {
 					c.Text = Convert.ToString(o.EnteredValue);
 				}
@@ -163,23 +165,28 @@ namespace TULP2G.UI {
 		}
 		
 		/// <summary>
-		/// A button or a list choice calls the option's handler; when it returns true the
-		/// controls are reloaded from the options, else only the labels are.
+		/// A button or a list choice writes the controls' values to the options and calls the
+		/// option's handler; when it returns false every control shows the options' values again,
+		/// when it returns true the controls are left as they are.
 		/// </summary>
 		private void Handler_Event(object sender, EventArgs e) {
 			Option o = (Option)((Control)sender).Tag;
 			if (o.Handler != null) {
-				LoadValues(!o.Handler());
+				SaveValues();
+				if (!o.Handler()) LoadValues();
 			}
 		}
 		
 		/// <summary>
 		/// OK writes the values back before the plug-in checks them; a plug-in that refuses keeps
-		/// the dialog open.
+		/// the dialog open. Cancel, or closing without OK, puts back the values the options had
+		/// when the dialog opened.
 		/// </summary>
 		private void SettingsForm_FormClosing(object sender, FormClosingEventArgs e) {
 			if (DialogResult == DialogResult.OK) {
 				SaveValues();
+			} else {
+				for (int i = 0; i < _controls.Length; i++) ((Option)_controls[i].Tag).EnteredValue = _opened[i];
 			}
 			e.Cancel = !_plugin.CloseSettings(DialogResult);
 		}
