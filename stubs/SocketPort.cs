@@ -47,6 +47,8 @@ namespace TULP2G.Communication
 		#region ICommunicationPlugin
 		public void Connect()
 		{
+			if (!Directory.Exists((string)options[0].EnteredValue))
+				throw new DirectoryNotFoundException("No phone answers: the phone folder " + options[0].EnteredValue + " does not exist");
 			status = CommunicationStatus.Connected;
 			connected = false;
 			currentFolder = "";

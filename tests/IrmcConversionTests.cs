@@ -46,11 +46,11 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
-		public void VCardGivesNamesAndNumbers()
+		public void VCardGivesNamesNumbersAndCallTimes()
 		{
 			XmlElement item = Convert("VCARD.pb",
 				"BEGIN:VCARD\r\nVERSION:2.1\r\nN;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:M=C3=BCller;J=\r\nan\r\n"
-				+ "TEL;CELL:+31612345678\r\nTEL;TYPE=HOME:0101234567\r\nX-IRMC-LUID:12\r\nEND:VCARD\r\n"
+				+ "TEL;CELL:+31612345678\r\nTEL;TYPE=HOME:0101234567\r\nX-IRMC-LUID:12\r\nX-IRMC-CALL-DATETIME:20040307T101500\r\nEND:VCARD\r\n"
 				+ "BEGIN:VCARD\r\nVERSION:2.1\r\nN:Smith;Ann\r\nEND:VCARD\r\n");
 			Assert.Equal("VCARD", Text(item, "Heading"));
 			Assert.Equal("VCARD.pb", Text(item, "Command"));
@@ -59,6 +59,7 @@ namespace TULP2G.Tests
 			Assert.Equal("+31612345678", Text(item, "Decoded/VCARD[1]/TEL[@Type='CELL']"));
 			Assert.Equal("0101234567", Text(item, "Decoded/VCARD[1]/TEL[@Type='HOME']"));
 			Assert.Equal("12", Text(item, "Decoded/VCARD[1]/X_IRMC_LUID"));
+			Assert.Equal("2004-03-07 10:15:00", Text(item, "Decoded/VCARD[1]/X_IRMC_CALL_DATETIME"));
 			Assert.Equal("Smith;Ann", Text(item, "Decoded/VCARD[2]/N"));
 		}
 
@@ -128,8 +129,10 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
-		public void ChangeLogGivesTheChanges()
+		public void ChangeLogGivesTheChangesAndTheCounter()
 		{
+			Assert.Equal("17", Text(Convert("VCARD.CC.pb", "17"), "Decoded/ChangeCounter"));
+
 			XmlElement item = Convert("VCARD.LOG",
 				"SN:350123456789012\r\nDID:1234\r\nTotal-Records:2\r\nMaximum-Records:500\r\n*\r\nM:12:20040307T101500:5\r\nD:13:20040307T101600:6\r\n");
 			Assert.Equal("ChangeLog", Text(item, "Heading"));

@@ -50,6 +50,21 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
+		public void Level4ReadsTheChangeCountersAndLogsWithoutFailures()
+		{
+			Hashtable items = Run((int)CommandIRMC.enIRMC_LEVEL.LEVEL4,
+				"telecom/pb/info.log", Info, "telecom/pb/luid/cc.log", "17", "telecom/pb/luid/0.log", "SN:1\r\n",
+				"telecom/msg/in/info.log", Info, "telecom/in/luid/cc.log", "4", "telecom/in/luid/0.log", "SN:1\r\n");
+
+			Assert.Equal("17", Content(items, "VCARD.CC.pb"));
+			Assert.Equal("SN:1\r\n", Content(items, "VCARD.LOG"));
+			Assert.Equal("4", Content(items, "VMSG.CC.in"));
+			Assert.Equal("SN:1\r\n", Content(items, "VMSG.LOG.in"));
+			Assert.False(items.ContainsKey("Error: Failed reading phonebook"));
+			Assert.False(items.ContainsKey("Error: Failed reading inbox message"));
+		}
+
+		[Fact]
 		public void Level3ReadsOneObjectPerRecordAndTheReportDecodesThem()
 		{
 			Hashtable items = Run((int)CommandIRMC.enIRMC_LEVEL.LEVEL3,

@@ -110,12 +110,15 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
-		public void TestConnectionShowsOkForTheFolderAndTheErrorForAWrongService()
+		public void TestConnectionShowsOkForTheFolderAndTheErrorForAWrongServiceOrNoPhone()
 		{
 			TULP2G.Protocol.OBEX.ProtocolPlugin obex = Loaded<TULP2G.Protocol.OBEX.ProtocolPlugin>(PluginTypes.Input);
-			obex.CommunicationPlugin = Socket(Phone("a.txt", "first"));
+			obex.CommunicationPlugin = Socket(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
 			try
 			{
+				obex.Settings[0].Handler();
+				Assert.Contains("does not exist", (string)obex.Settings[1].EnteredValue);
+				obex.CommunicationPlugin = Socket(Phone("a.txt", "first"));
 				obex.Settings[0].Handler();
 				Assert.Equal("Ok", obex.Settings[1].EnteredValue);
 				obex.Settings[2].EnteredValue = 1;

@@ -146,9 +146,8 @@ namespace TULP2G.Protocol.IRMC
         
         /// <summary>
         /// Reads the store's info.log first. If it is missing or has no record count, the method
-        /// reports the error and returns false without requesting any data. Result: true only when
-        /// LEVEL2 or LEVEL3 stored something. The LEVEL4 branch stores what it finds but still
-        /// falls through to false, so the caller also logs a failure.
+        /// reports the error and returns false without requesting any data. Result: true when
+        /// LEVEL2 or LEVEL3 stored something, or LEVEL4 stored the change counter.
         /// </summary>
         private bool ReadPhoneBook(string entry, enIRMC_LEVEL level)
         {
@@ -215,7 +214,7 @@ namespace TULP2G.Protocol.IRMC
                     }
                     break;
                 // Fetches the change counter first. The change log is requested only when the
-                // counter exists.
+                // counter exists, and the store has been read once the counter is stored.
                 case enIRMC_LEVEL.LEVEL4:
                         b = Get("telecom/" + entry + "/luid/cc.log");
                         if (b != null)
@@ -242,6 +241,7 @@ namespace TULP2G.Protocol.IRMC
                                         ItemTypes.BINARY);
                                 }
                             }
+                            return true;
                         }
 
                     break;
@@ -542,7 +542,7 @@ namespace TULP2G.Protocol.IRMC
                     {
                         // Here an empty counter file suppresses both items. The change log that
                         // follows is stored even when it is empty, unlike the phonebook, calendar
-                        // and note readers.
+                        // and note readers. The box has been read once the counter is stored.
                         if (b.GetLength(0) > 0)
                         {
                             proc.Framework.CreateItem(
@@ -563,6 +563,7 @@ namespace TULP2G.Protocol.IRMC
                                        StorageTypes.EXTERNAL_STORAGE,
                                        ItemTypes.BINARY);
                             }
+                            return true;
                         }
                     }
                     break;
@@ -676,8 +677,8 @@ namespace TULP2G.Protocol.IRMC
                         return true;
                     }
                     break;
-                // The LEVEL4 paths do not use ext, so both calls from ReadBookMark fetch the same
-                // luid files.
+                // The LEVEL4 paths do not use ext; once the first call from ReadBookMark has
+                // stored the change counter, the second is not made.
                 case enIRMC_LEVEL.LEVEL4:
                     b = Get("telecom/bm/luid/cc.log");
                     if (b != null)
@@ -702,6 +703,7 @@ namespace TULP2G.Protocol.IRMC
                                        StorageTypes.EXTERNAL_STORAGE,
                                        ItemTypes.BINARY);
                             }
+                            return true;
                         }
                     }
                     break;

@@ -98,12 +98,12 @@ namespace TULP2G.Toolkit
 			decElement.AppendChild(xVCard);
 
 			//	<Version>2.1</Version> <N>Doe;John</N> <FN>John Doe</FN> ...
-			string[] single = new string[] { "Version", "N", "FN", "ORG", "TITLE", "NOTE", "BDAY", "URL", "X_IRMC_LUID" };
+			string[] single = new string[] { "Version", "N", "FN", "ORG", "TITLE", "NOTE", "BDAY", "URL", "X_IRMC_LUID", "X_IRMC_CALL_DATETIME" };
 			foreach (string name in single)
 			{
 				XmlElement xField = xVCard.OwnerDocument.CreateElement(name);
 				xField.InnerText = Get(name.ToUpper().Replace('_', '-'));
-				if (name == "BDAY")
+				if (name == "BDAY" || name == "X_IRMC_CALL_DATETIME")
 					xField.InnerText = DateConvert.GetFullDate(xField.InnerText);
 				xVCard.AppendChild(xField);
 			}

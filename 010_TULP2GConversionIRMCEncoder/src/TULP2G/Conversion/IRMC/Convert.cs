@@ -16,8 +16,9 @@ namespace TULP2G.Conversion.IRMC
 		}
 
 		/// <summary>
-		/// Converts an Item element: the change counters and logs (.CC, .LOG) through ChangeLog,
-		/// VCARD, VCAL, VNOTE, VMSG, InfoLog and DeviceInfo items through their encoders.
+		/// Converts an Item element: the change counters and logs (.CC, .LOG) through ChangeLog, a
+		/// counter also as ChangeCounter; VCARD, VCAL, VNOTE, VMSG, InfoLog and DeviceInfo items
+		/// through their encoders.
 		/// </summary>
 		/// <param name="InputData">The Item element.</param>
 		/// <param name="OutputType">Set to XML_REPORT_ITEM.</param>
@@ -66,6 +67,8 @@ namespace TULP2G.Conversion.IRMC
 
 			OutputData = encoder.SetReportElement(item, name, heading, item.GetAttribute("DataType"),
 				encoder.Encode(item.InnerText), "");
+			if (Array.IndexOf(parts, "CC") > 0)
+				((XmlElement)OutputData)["Decoded"].AppendChild(item.OwnerDocument.CreateElement("ChangeCounter")).InnerText = item.InnerText.Trim();
 			OutputType = "XML_REPORT_ITEM";
 			return true;
 		}
