@@ -24,6 +24,9 @@ namespace TULP2G.Tests
 			Assert.Equal(new DateTime(2004, 3, 7).ToLongDateString(), item.SelectSingleNode("Meaning/Date").InnerText);
 			item = Convert("CCLK", "AT+CCLK?::\r\n+CCLK: \"99/12/31,23:59:58\"\r\n\r\nOK\r\n");
 			Assert.Equal(new DateTime(1999, 12, 31).ToLongDateString(), item.SelectSingleNode("Meaning/Date").InnerText);
+			item = Convert("CCLK", "AT+CCLK?::\r\n+CCLK: \"24/03/01,08:20:45-20\"\r\n\r\nOK\r\n");
+			Assert.Equal("01/03/24", item.SelectSingleNode("Decoded/Date").InnerText);
+			Assert.Equal("08:20:45", item.SelectSingleNode("Decoded/Time").InnerText);
 		}
 
 		[Fact]
@@ -47,9 +50,11 @@ namespace TULP2G.Tests
 				+ "+CMGL: 1,1,,28\r\n07917283010010F5040BC87238880900F10000993092516195800AE8329BFD4697D9EC37\r\n"
 				+ "+CMGL: 2,3,,23\r\n0011000B916407281553F80000AA0AE8329BFD4697D9EC37\r\n"
 				+ "+CMGL: 3,0,,29\r\n07911326040000F0040B911346610089F60008993092516195800A0047007200FC00DF0065\r\n"
-				+ "+CMGL: 4,1,,33\r\n07911326040000F0440B911346610089F60000993092516195800F050003CC0201A061391DF4769701\r\n\r\nOK\r\n");
+				+ "+CMGL: 4,1,,33\r\n07911326040000F0440B911346610089F60000993092516195800F050003CC0201A061391DF4769701\r\n"
+				+ "+CMGL: 5,1,,24\r\n07917283010010F5040BD0CDBC30EC5E0300009930925161958005C8329BFD06\r\n"
+				+ "+CMGL: 6,3,,28\r\n0051000B916407281553F80000AA1006080412340201D0B09C0EA2DFDF\r\n\r\nOK\r\n");
 			XmlNodeList sms = item.SelectNodes("Decoded/SMS");
-			Assert.Equal(4, sms.Count);
+			Assert.Equal(6, sms.Count);
 
 			Assert.Equal("SMS_DELIVER", sms[0].SelectSingleNode("Type").InnerText);
 			Assert.Equal("27838890001", sms[0].SelectSingleNode("Sender").InnerText);
@@ -67,6 +72,13 @@ namespace TULP2G.Tests
 			Assert.Equal("204", sms[3].SelectSingleNode("ConcatNumber").InnerText);
 			Assert.Equal("1", sms[3].SelectSingleNode("ConcatPart").InnerText);
 			Assert.Equal("2", sms[3].SelectSingleNode("ConcatTotal").InnerText);
+
+			// An alphanumeric sender; a sent message without service centre, after a 7-octet header.
+			Assert.Equal("MyBank", sms[4].SelectSingleNode("Sender").InnerText);
+			Assert.Equal("Hello", sms[4].SelectSingleNode("Text").InnerText);
+			Assert.Equal("", sms[5].SelectSingleNode("ServiceCentre").InnerText);
+			Assert.Equal("+46708251358", sms[5].SelectSingleNode("Recipient").InnerText);
+			Assert.Equal("Part two", sms[5].SelectSingleNode("Text").InnerText);
 		}
 
 		[Fact]

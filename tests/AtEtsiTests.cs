@@ -19,8 +19,8 @@ namespace TULP2G.Tests
 			+ "> AT+CLCK=\"SC\",2\n+CLCK: 1\nOK\n> AT+CLCK=\"AO\",2\n+CLCK: 0,1\n+CLCK: 1,4\nOK\n"
 			+ "> AT+CPBS=\"SM\"\nOK\n> AT+CPBR=?\n+CPBR: (1-250),20,14\nOK\n"
 			+ "> AT+CPBR=1,250\n+CPBR: 1,\"0612345678\",129,\"John\"\n+CPBR: 2,\"+31201234567\",145,\"Office\"\nOK\n"
-			+ "> AT+CMGF=0\nOK\n> AT+CMGL=?\n+CMGL: (0-4)\nOK\n> AT+CPMS=?\n+CPMS: (\"SM\"),(\"SM\"),(\"SM\")\nOK\n"
-			+ "> AT+CPMS=\"SM\"\n+CPMS: 1,20,1,20,1,20\nOK\n"
+			+ "> AT+CMGF=0\nOK\n> AT+CMGL=?\n+CMGL: (0-4)\nOK\n> AT+CPMS=?\n+CPMS: (\"SM\",\"ME\"),(\"SM\"),(\"SM\")\nOK\n"
+			+ "> AT+CPMS=\"SM\"\n+CPMS: 1,20,1,20,1,20\nOK\n> AT+CPMS=\"ME\"\nERROR\n"
 			+ "> AT+CMGL=4\n+CMGL: 1,1,,28\n07917283010010F5040BC87238880900F10000993092516195800AE8329BFD4697D9EC37\nOK\n";
 
 		/// <summary>
@@ -64,6 +64,9 @@ namespace TULP2G.Tests
 			Assert.Contains("AT+CPBR=1,250::\r\n+CPBR: 1,\"0612345678\",129,\"John\"\r\n", Item(items, "CPBR.SM"));
 			Assert.Contains("AT+CMGL=4::\r\n+CMGL: 1,1,,28\r\n07917283010010F5040BC87238880900F10000993092516195800AE8329BFD4697D9EC37", Item(items, "CMGL.SM"));
 			Assert.Equal("AT_ETSI", ((IInvItem)items[ProtocolPlugin.ROOTNODE_NAME + ".CGMI"]).DataType);
+			// The phone refuses to select ME: an error item, and no listing of it.
+			Assert.True(items.ContainsKey("Error: The phone answered ERROR to AT+CPMS=\"ME\"."));
+			Assert.False(items.ContainsKey(ProtocolPlugin.ROOTNODE_NAME + ".CMGL.ME"));
 
 			// AT+CGMR answered ERROR: an error item, and the run went on.
 			Assert.True(items.ContainsKey("Error: The phone answered ERROR to AT+CGMR."));

@@ -218,6 +218,7 @@ namespace TULP2G.Conversion
         {
             Address addr = new Address();
             int length;
+            if (input[0] == 0) return addr; // an address of length 0 is empty
 
             //input[1] significs the Type of Number and Numbering Plan Identification
 
@@ -293,7 +294,7 @@ namespace TULP2G.Conversion
                 unpack = new byte[length];
                 Array.Copy(input, 2, unpack, 0, length);
 
-                addr.Value = ConvertBits.UnCompresAscii7(unpack, length / 7 * 8);
+                addr.Value = ConvertBits.UnCompresAscii7(unpack, length * 8 / 7);
                 return addr;
             }
 
@@ -1134,7 +1135,7 @@ namespace TULP2G.Conversion
                                 }
                                 else
                                 {
-                                    mUD = result.Substring(((mUDHL + 1) * 8) / 7 + (((mUDHL) * 8 % 7) == 0 ? 0 : 1));
+                                    mUD = result.Substring(((mUDHL + 1) * 8) / 7 + (((mUDHL + 1) * 8 % 7) == 0 ? 0 : 1));
                                 }
                                 break;
                             }
@@ -1175,7 +1176,7 @@ namespace TULP2G.Conversion
                                     }
                                     else
                                     {
-                                        mUD = result.Substring(((mUDHL + 1) * 8) / 7 + (((mUDHL) * 8 % 7) == 0 ? 0 : 1));
+                                        mUD = result.Substring(((mUDHL + 1) * 8) / 7 + (((mUDHL + 1) * 8 % 7) == 0 ? 0 : 1));
                                     }
                                 }
                                 else // default behaviour

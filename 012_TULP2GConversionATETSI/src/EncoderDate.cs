@@ -58,7 +58,7 @@ namespace TULP2G.Conversion.AT_ETSI
 		{
 			IList listBackup = new ArrayList();
 			
-			string strPattern = "\\s*\\+(CCLK|cclk):\\ \"?(?<year>[0-9]+)/(?<mnd>[0-9]+)/(?<day>[0-9]+),(?<hour>[0-9]+):(?<min>[0-9]+):(?<sec>[0-9]+)\\+?[0-9]*\"?\\s*OK\\s*";
+			string strPattern = "\\s*\\+(CCLK|cclk):\\ \"?(?<year>[0-9]+)/(?<mnd>[0-9]+)/(?<day>[0-9]+),(?<hour>[0-9]+):(?<min>[0-9]+):(?<sec>[0-9]+)[+-]?[0-9]*\"?\\s*OK\\s*";
 			Regex reg = new Regex(strPattern,RegexOptions.Multiline);
 			//search AT+CCLK line
 			Match match = reg.Match(strEncoded);
