@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Windows.Forms;
 using TULP2G;
 using TULP2G.Communication;
 using TULP2G.Output;
@@ -90,6 +91,35 @@ namespace TULP2G.Tests
 
 			Hashtable items = Run(UsimCard("PIN 4321 0"), "1234");
 			Assert.True(items.ContainsKey("TULP2G.Protocol.SIM.FileData.7FFF/6F07"));
+
+			// The last try of a USIM PIN: the card refuses it with no tries left (its warning box
+			// is closed as shown).
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in new ArrayList(Application.OpenForms))
+					if (form.Text == "Invalid PIN code")
+						form.Close();
+			};
+			timer.Start();
+			ex = Assert.Throws<FrameworkException>(delegate { Run(UsimCard("PIN 1234 1"), "9999"); });
+			timer.Stop();
+			Assert.Contains("0 tries left", ex.Message);
+		}
+
+		[Fact]
+		public void UsimInTheSecondEfDirRecordIsReadWithTheImagesOfEfImg()
+		{
+			string isim = "61124F10A0000000871004FFFFFFFF8907090000FFFFFFFFFFFFFFFFFFFFFFFF";
+			string image = UsimCard("PIN 1234 3").Replace("2F00 LINEAR 32 ", "2F00 LINEAR 32 " + isim)
+				+ "3F00/7F10 DF\n3F00/7F10/5F50 DF\n3F00/7F10/5F50/4F20 LINEAR 19 020808114F0100000004" + "0808114F0200000004\n"
+				+ "3F00/7F10/5F50/4F01 TRANSPARENT 01020304\n3F00/7F10/5F50/4F02 TRANSPARENT 05060708\n";
+			Hashtable items = Run(image, "1234");
+			Assert.Equal("ETSI_131_102_FILE", ((IInvItem)items["TULP2G.Protocol.SIM.FileData.7FFF/6F07"]).DataType);
+			byte[] first = Content(items, "TULP2G.Protocol.SIM.FileData.3F00/7F10/5F50/4F01");
+			byte[] second = Content(items, "TULP2G.Protocol.SIM.FileData.3F00/7F10/5F50/4F02");
+			Assert.Equal(new byte[] { 0x04, 0x08 }, new byte[] { first[first.Length - 1], second[second.Length - 1] });
 		}
 
 		[Fact]

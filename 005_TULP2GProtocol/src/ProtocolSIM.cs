@@ -113,7 +113,7 @@ namespace TULP2G.Protocol
 
 		/// <summary>
 		/// Verifies each enabled PIN with the PIN of the settings, or unblocks it with the PUK when
-		/// no tries are left.
+		/// no tries are left; a PIN the card then does not take as verified is refused.
 		/// </summary>
 		private void OpenUsim(Usim usim)
 		{
@@ -123,10 +123,21 @@ namespace TULP2G.Protocol
 					usim.VerifyPin(pin, Setting(0));
 				else
 					usim.UnblockPin(false, pin, Setting(0), Setting(1));
-				int left = usim.GetNumberOfVerifyPinRetriesLeft(pin);
-				if (left > 0)
-					throw PinRefused(UsimPinName(pin), left);
+				if (!Verified(pin))
+					throw PinRefused(UsimPinName(pin), usim.GetNumberOfVerifyPinRetriesLeft(pin));
 			}
+		}
+
+		/// <summary>
+		/// Whether the card needs the PIN no more: VERIFY without data answers 9000, where a PIN
+		/// still to be given answers 63Cx even with no tries left.
+		/// </summary>
+		private bool Verified(AccessCondition pin)
+		{
+			byte[] reply = null;
+			comm.Send(new byte[] { 0x00, 0x20, 0x00, (byte)pin, 0x00 });
+			comm.Receive(ref reply, 2);
+			return reply[0] == 0x90;
 		}
 
 		/// <summary>

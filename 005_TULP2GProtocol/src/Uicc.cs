@@ -207,14 +207,17 @@ namespace TULP2G.Protocol
 				Connect();
 				if (FileExists(EfDir))
 				{
+					ISelectFileResponse dir = null;
+					SelectFile(EfDir, ref dir);
 					byte[] result = null;
 					ReadFile(new Progress(), Uicc.EfDir, ref result, null);
 
 					List<Aid> Aids = new List<Aid>();
 					int i = 0;
 
-					// Walks concatenated records, each tag 0x61 plus a length byte plus content;
-					// stops at the first byte that is not 0x61, such as 0xFF padding.
+					// Walks the records, each tag 0x61 plus a length byte plus content, padded with
+					// 0xFF to the record length; stops at the first record that does not start
+					// with 0x61.
 					while (result != null && i < result.Length && result[i] == 0x61)
 					{
 						byte length = result[i + 1];
@@ -227,9 +230,9 @@ namespace TULP2G.Protocol
 						{
 							ssss[a] = result[i++];
 						}
-						// Skips one byte after each template, so the next template is expected one
-						// byte past its end.
-						i++;
+						// Skips the padding after each template, so the next template is expected at
+						// the start of the next record.
+						i += dir.RecordLength - (length + 2);
 
 						Aid aid = Aid.Parse(ssss);
 						// Only USIM applications are kept; other AIDs in EF-DIR are ignored.

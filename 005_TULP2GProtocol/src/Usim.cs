@@ -717,23 +717,23 @@ namespace TULP2G.Protocol
           {
             var fids = new System.Collections.Generic.List<int>(); // List of read files
             // The first byte of EFIMG gives the number of image descriptors; each descriptor takes
-            // 9 bytes after that count byte.
+            // 9 bytes after that count byte: width, height, coding scheme, image instance file id
+            // (2 bytes), offset and length.
             int numberOfFiles = efimgdata[0];
             var bytesTwo = new byte[2];
             for (int i = 0; i < numberOfFiles; i++)
             {
-              // Bytes 2 and 3 of each descriptor are read as the file id. For descriptor 1 that
-              // gives offsets 1 + 9 + 2 = 12 and 13.
-              bytesTwo[0] = efimgdata[(1 + (9 * i)) + 2];
-              bytesTwo[1] = efimgdata[(1 + (9 * i)) + 3];
+              // Bytes 3 and 4 of each descriptor are the file id. For descriptor 1 that gives
+              // offsets 1 + 9 + 3 = 13 and 14.
+              bytesTwo[0] = efimgdata[(1 + (9 * i)) + 3];
+              bytesTwo[1] = efimgdata[(1 + (9 * i)) + 4];
 
               // Several descriptors may point to the same file, so each file id is read only once,
               // keyed on the two-byte value.
               if (!fids.Contains(ConvertBits.TwoBytes2Int(bytesTwo[0], bytesTwo[1])))
               {
-                // The path is made from the decimal text of the two bytes after "4F", not from
-                // hex.
-                string strIndex = GetUiccFileId("DFGRAPHICS") + "/4F" + bytesTwo[0] + bytesTwo[1];
+                // The path is made from the hex of the two bytes, such as 4F01.
+                string strIndex = GetUiccFileId("DFGRAPHICS") + "/" + ConvertBits.HexBytes2HexString(bytesTwo);
                 progress.SetStatusMessage("TULP2G.Protocol.SIM.ReadGraphicFiles", "Reading " + strIndex + " (EFIIDF)");
                 ReadFile(progress, strIndex, deviceHash);
                 fids.Add(ConvertBits.TwoBytes2Int(bytesTwo[0], bytesTwo[1]));

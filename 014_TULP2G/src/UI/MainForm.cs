@@ -398,13 +398,16 @@ namespace TULP2G.UI {
 		}
 		
 		/// <summary>
-		/// Runs a plug-in's job on a thread under the progress window. An exception of the job
-		/// becomes an error item.
+		/// Runs a plug-in's job on a thread under the progress window. The job waits until the
+		/// window is shown, so that a box the job shows comes above it and not behind. An
+		/// exception of the job becomes an error item.
 		/// </summary>
 		private void RunWithProgress(IPlugin Plugin, ThreadStart Job) {
 			Framework fw = Framework.GetFramework();
+			ManualResetEvent shown = new ManualResetEvent(false);
 			Thread thread = new Thread(delegate() {
 				try {
+					shown.WaitOne();
 					Job();
 				} catch (FrameworkException ex) {
 					fw.CreateErrorItem(ex.Name, ex.Message, ex.Class, ex.Severity);
@@ -414,6 +417,7 @@ namespace TULP2G.UI {
 			});
 			Plugin.CurrentProgress.Cancel = false;
 			ProgressForm form = new ProgressForm(thread, Plugin);
+			form.Shown += delegate { shown.Set(); };
 			thread.Start();
 			form.ShowDialog(this);
 		}
