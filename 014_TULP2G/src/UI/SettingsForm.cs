@@ -140,9 +140,7 @@ namespace TULP2G.UI {
 					((CheckBox)c).Checked = (bool)o.EnteredValue;
 				} else if (c is ComboBox) {
 					((ComboBox)c).SelectedIndex = Convert.ToInt32(o.EnteredValue);
-				} else if (c is TextBox) {
-					c.Text = Convert.ToString(o.EnteredValue);
-				} else if (c is Label) {
+				} else if (c is TextBox || c is Label) {
 					c.Text = Convert.ToString(o.EnteredValue);
 				}
 			}
