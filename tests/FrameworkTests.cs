@@ -45,7 +45,7 @@ namespace TULP2G.Tests
 			fw.CurrentCase.Name = "Case 1";
 			fw.CurrentCase.Creator = "Examiner";
 			Investigation inv = fw.StartInvestigation("Export test", "Examiner");
-			fw.CreateItem("Text", "a <b> & c", "REPORT_READY_TAG_VALUE", StorageTypes.String, ItemTypes.Data);
+			fw.CreateItem("Text", "a <b> & c]]>d", "REPORT_READY_TAG_VALUE", StorageTypes.String, ItemTypes.Data);
 			fw.CreateItem("Bytes", new byte[] { 1, 2, 255 }, "RAW", StorageTypes.Binary, ItemTypes.BINARY);
 			fw.CreateErrorItem("Test.Error", "It failed", ErrorClass.Communication, ErrorSeverity.Serious);
 			fw.EndInvestigation();
@@ -72,8 +72,8 @@ namespace TULP2G.Tests
 			Assert.Equal("Data", text.GetAttribute("ItemType"));
 			Assert.Null(text.Attributes["ErrorClass"]);
 			Assert.Equal(XmlNodeType.CDATA, text.FirstChild.NodeType);
-			Assert.Equal("a <b> & c", text.InnerText);
-			Assert.Equal(Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("a <b> & c"))), text.GetAttribute("MD5"));
+			Assert.Equal("a <b> & c]]>d", text.InnerText);
+			Assert.Equal(Convert.ToBase64String(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("a <b> & c]]>d"))), text.GetAttribute("MD5"));
 
 			XmlElement bytes = (XmlElement)i.SelectSingleNode("Item[@Name='Bytes']");
 			Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 255 }), bytes.InnerText);

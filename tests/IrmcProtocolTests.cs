@@ -71,7 +71,7 @@ namespace TULP2G.Tests
 				"telecom/devinfo.txt", "MANU:Nokia\r\n",
 				"telecom/pb/info.log", Info, "telecom/pb/0.vcf", Card, "telecom/pb/1.vcf", Card.Replace("Doe;John", "Roe;Jane"),
 				"telecom/cal/info.log", Info, "telecom/cal/1.vcs", Calendar,
-				"telecom/nt/info.log", Info, "telecom/nt/0.log", Note,
+				"telecom/nt/info.log", Info, "telecom/nt/0.vnt", Note,
 				"telecom/msg/in/info.log", Info, "telecom/in/0.vmg", Message);
 
 			Assert.Equal(Calendar, Content(items, "VCAL"));

@@ -58,68 +58,76 @@ namespace TULP2G.SystemPlugins
 			System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(
 				Filename, System.Text.Encoding.UTF8);
 
-			writer.WriteStartDocument();
-			writer.WriteStartElement("Case");
-			writer.WriteAttributeString("Name", CaseToExport.Name);
-			writer.WriteAttributeString("Creator", CaseToExport.Creator);
-			// Dates are written as Windows file times, in 100-nanosecond ticks since 1601 UTC, as
-			// a decimal number. The local DateTime is converted to UTC first.
-			writer.WriteAttributeString("DateCreated",
-				CaseToExport.DateCreated.ToFileTimeUtc().ToString());
-			writer.WriteAttributeString("DateModified",
-				CaseToExport.DateModified.ToFileTimeUtc().ToString());
-			// Hashes are stored as Base64 text of the raw hash bytes.
-			writer.WriteAttributeString("MD5",
-				Convert.ToBase64String(CaseToExport.MD5Hash));
-			writer.WriteAttributeString("SHA1",
-				Convert.ToBase64String(CaseToExport.SHA1Hash));
-			// Empty notes produce no Notes element at all.
-			if (0 < CaseToExport.Notes.Length)
-				writer.WriteElementString("Notes", CaseToExport.Notes);
-
-			// Case-level items are written directly under Case, before any Investigation element,
-			// so readers meet them first.
-			foreach (IInvItem itm in CaseToExport.CaseItems)
+			// The writer is closed however the export ends, so a failed export leaves no file
+			// locked.
+			try
 			{
-				ProgressNext("Writing item \"" + itm.Name + "\".");
-				WriteItem(writer, itm);
-			}
+				writer.WriteStartDocument();
+				writer.WriteStartElement("Case");
+				writer.WriteAttributeString("Name", CaseToExport.Name);
+				writer.WriteAttributeString("Creator", CaseToExport.Creator);
+				// Dates are written as Windows file times, in 100-nanosecond ticks since 1601 UTC, as
+				// a decimal number. The local DateTime is converted to UTC first.
+				writer.WriteAttributeString("DateCreated",
+					CaseToExport.DateCreated.ToFileTimeUtc().ToString());
+				writer.WriteAttributeString("DateModified",
+					CaseToExport.DateModified.ToFileTimeUtc().ToString());
+				// Hashes are stored as Base64 text of the raw hash bytes.
+				writer.WriteAttributeString("MD5",
+					Convert.ToBase64String(CaseToExport.MD5Hash));
+				writer.WriteAttributeString("SHA1",
+					Convert.ToBase64String(CaseToExport.SHA1Hash));
+				// Empty notes produce no Notes element at all.
+				if (0 < CaseToExport.Notes.Length)
+					writer.WriteElementString("Notes", CaseToExport.Notes);
 
-			{
-				foreach (IInvestigation inv in CaseToExport.Investigations)
+				// Case-level items are written directly under Case, before any Investigation element,
+				// so readers meet them first.
+				foreach (IInvItem itm in CaseToExport.CaseItems)
 				{
-					ProgressNext("Writing investigation \"" + inv.Name + "\".");
-
-					writer.WriteStartElement("Investigation");
-					writer.WriteAttributeString("Name", inv.Name);
-					writer.WriteAttributeString("Investigator", inv.Investigator);
-					writer.WriteAttributeString("DateCreated",
-						inv.DateCreated.ToFileTimeUtc().ToString());
-					writer.WriteAttributeString("MD5",
-						Convert.ToBase64String(inv.MD5Hash));
-					writer.WriteAttributeString("SHA1",
-						Convert.ToBase64String(inv.SHA1Hash));
-					if (0 < inv.Notes.Length)
-						writer.WriteElementString("Notes", inv.Notes);
-
-					foreach (IInvItem itm in inv.InvItems)
-					{
-						WriteItem(writer, itm);
-					}
-					
-					writer.WriteEndElement();
+					ProgressNext("Writing item \"" + itm.Name + "\".");
+					WriteItem(writer, itm);
 				}
+
+				{
+					foreach (IInvestigation inv in CaseToExport.Investigations)
+					{
+						ProgressNext("Writing investigation \"" + inv.Name + "\".");
+
+						writer.WriteStartElement("Investigation");
+						writer.WriteAttributeString("Name", inv.Name);
+						writer.WriteAttributeString("Investigator", inv.Investigator);
+						writer.WriteAttributeString("DateCreated",
+							inv.DateCreated.ToFileTimeUtc().ToString());
+						writer.WriteAttributeString("MD5",
+							Convert.ToBase64String(inv.MD5Hash));
+						writer.WriteAttributeString("SHA1",
+							Convert.ToBase64String(inv.SHA1Hash));
+						if (0 < inv.Notes.Length)
+							writer.WriteElementString("Notes", inv.Notes);
+
+						foreach (IInvItem itm in inv.InvItems)
+						{
+							WriteItem(writer, itm);
+						}
+					
+						writer.WriteEndElement();
+					}
+				}
+
+				ProgressNext("Finishing export.");
+
+				// Closes the Case element; every Investigation and Item element was closed inside its
+				// own loop.
+				writer.WriteEndElement();
+				writer.WriteEndDocument();
+				// Flush before Close so all buffered output reaches the file.
+				writer.Flush();
 			}
-
-			ProgressNext("Finishing export.");
-
-			// Closes the Case element; every Investigation and Item element was closed inside its
-			// own loop.
-			writer.WriteEndElement();
-			writer.WriteEndDocument();
-			// Flush before Close so all buffered output reaches the file.
-			writer.Flush();
-			writer.Close();
+			finally
+			{
+				writer.Close();
+			}
 
 			ProgressFinish("Finished.");
 		}
@@ -159,8 +167,11 @@ namespace TULP2G.SystemPlugins
 			}
 
 			// Item content goes into a CDATA section, so markup characters in it are kept as they
-			// are, without escaping.
-			writer.WriteCData(itm.StringContent);
+			// are, without escaping. A "]]>" in it ends one section after its "]]" and starts the
+			// next with its ">".
+			string[] parts = itm.StringContent.Split(new string[] { "]]>" }, StringSplitOptions.None);
+			for (int i = 0; i < parts.Length; i++)
+				writer.WriteCData((i == 0 ? "" : ">") + parts[i] + (i == parts.Length - 1 ? "" : "]]"));
 
 			writer.WriteEndElement();
 		}

@@ -69,10 +69,13 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				if(p.response.HasData() == true) 
 				{
 					Regex rErr = new Regex( @"\s+OK\s+");
+					if(rErr.IsMatch(p.response.Data))
+						return true;
 				}
-				// Any codec other than "AUTO" ends the method at once with success. Only an "AUTO"
-				// choice is removed from the list and the choice repeated.
-				if(charCodec.Equals("AUTO") == false)
+				// A codec the phone accepts ends the method with success. A refused codec that the
+				// settings name is kept; with the setting "AUTO" it is removed from the list and the
+				// choice repeated.
+				if(protocolPlugin.Settings[3].Values[int.Parse(protocolPlugin.Settings[3].EnteredValue.ToString())].Equals("AUTO") == false)
 					return true;
 				for(int i = 0; i < cs.Count; i++) 
 				{
@@ -369,9 +372,15 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 						cmd[0] = "AT+UPLU=" + i;
 						CommandExecuteBinary(p, ProtocolPlugin.UPLU_NODE_NAME, cmd, ProtocolPlugin.ROOTNODE_NAME + "." + ProtocolPlugin.UPLU_NODE_NAME, "Gathering files", out binaryResponse);
 
+						// A file the phone sends nothing for gives an error item, and the next file
+						// is read.
+						if(binaryResponse == null)
+						{
+							protocolPlugin.Framework.CreateErrorItem( ProtocolPlugin.ROOTNODE_NAME + "." + ProtocolPlugin.UPLU_NODE_NAME + "_Failed", "Gather file " + names[i-1], TULP2G.Output.ErrorClass.Supportability, TULP2G.Output.ErrorSeverity.Minor );
+							protocolPlugin.CurrentProgress.CurrentStep += 1;
+							continue;
+						}
 						// The item holds the file name and CRLF, then the file bytes.
-						// binaryResponse is null if the phone sent nothing, and the copy below
-						// then throws.
 						byte[] name =  System.Text.Encoding.ASCII.GetBytes(names[i-1] + "\r\n");
 						byte[] namedData = new byte[name.Length + binaryResponse.Length];
 						name.CopyTo(namedData, 0);

@@ -136,6 +136,9 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 							//Execute the command on the protocol
 							p.Execute();
 						}
+						// A page with no file and no OK or ERROR ends the list.
+						else
+							break;
 					}
 				}while(p.response.HasData() == true);
 			}
@@ -207,11 +210,10 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				p.response.Clear();
 				//Execute the command on the protocol
 				p.Execute();
-				// A file with no reply stops all remaining files in this directory, not just this
-				// one.
+				// A file with no reply is skipped, and the next file in this directory is read.
 				if(p.response.HasData() == false) 
 				{
-					break;
+					continue;
 				}
 				StringBuilder parameterz2 = new StringBuilder();
 				parameterz2.Append(@"\+FSFR:\ ?(?<parm1>[\d]*),""(?<name>[");
@@ -225,9 +227,9 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 
 				Match m = reg.Match(p.response.Data);
 				// Progress gets one step per 512 bytes of the size field, e.g. 1300 bytes gives 2
-				// steps; the step count is capped below. int.Parse throws if the header did not
-				// match and the field is empty.
-				procPlugin.CurrentProgress.MaxSteps = int.Parse(m.Groups["parm6"].Value)/512;
+				// steps; the step count is capped below. A reply without the header, such as an
+				// ERROR, gives no steps and is stored as it came.
+				procPlugin.CurrentProgress.MaxSteps = m.Success ? int.Parse(m.Groups["parm6"].Value)/512 : 0;
 				procPlugin.CurrentProgress.CurrentStep = 0;
 				while(p.response.HasData() == true) 
 				{

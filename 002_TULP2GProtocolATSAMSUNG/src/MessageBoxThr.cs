@@ -46,7 +46,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 		public void SetPortName(string  strPort)
 		{
 
-			labelPort.Text = strPort;
+			LbPort.Text = strPort;
 		}
 
 		public void SetProcesMax(int x)

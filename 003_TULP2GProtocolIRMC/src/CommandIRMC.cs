@@ -387,11 +387,10 @@ namespace TULP2G.Protocol.IRMC
                     break;
                 case enIRMC_LEVEL.LEVEL3:
                     ok = false;
-                    // Inclusive bound: Total-Records + 1 requests. The per-record files here are
-                    // requested with the .log extension, not .vnt.
+                    // Inclusive bound: Total-Records + 1 requests.
                     for (int j = 0; j <= i; j++)
                     {
-                        b = Get("telecom/nt/" + j.ToString() + ".log");
+                        b = Get("telecom/nt/" + j.ToString() + ".vnt");
                         if (b != null)
                         {
                             proc.Framework.CreateItem(
@@ -802,8 +801,8 @@ namespace TULP2G.Protocol.IRMC
         /// <summary>
         /// Collects a reply that spans several frames. It starts with the data already carried by
         /// the first CONTINUE frame, then keeps sending header-less Get requests until SUCCESS
-        /// supplies the last piece. Returns null on ABORT, FORBIDDEN or user cancel, discarding
-        /// what was gathered. Any other reply type sends another Get.
+        /// supplies the last piece. Returns null on any other reply, no reply or user cancel,
+        /// discarding what was gathered.
         /// </summary>
         private byte[] GetAllPackages(Continue con)
         {
@@ -861,8 +860,7 @@ namespace TULP2G.Protocol.IRMC
                 }
 
             }
-            while ((packet.FrameType != Frame.enFrameType.ABORT) &&
-                   (packet.FrameType != Frame.enFrameType.FORBIDDEN));
+            while (packet.FrameType == Frame.enFrameType.CONTINUE);
  
             return null; // aborted
         } 

@@ -35,8 +35,8 @@ namespace TULP2G.Protocol
 			get
 			{
 				// Unknown doubles as "not yet computed", so a RID that fails to map is retried on
-				// every read.
-				if (_rid == Rid.Unknown)
+				// every read; without a Value it stays Unknown.
+				if (_rid == Rid.Unknown && _aid != null)
 				{
 					try
 					{
@@ -60,8 +60,8 @@ namespace TULP2G.Protocol
 			get
 			{
 				// As with Rid, Unknown means "not yet resolved", so an unmapped code is recomputed
-				// on each access.
-				if (_applicationCode == ApplicationCode.Unknown)
+				// on each access; without a Value it stays Unknown.
+				if (_applicationCode == ApplicationCode.Unknown && _aid != null)
 				{
 					try
 					{
@@ -110,12 +110,11 @@ namespace TULP2G.Protocol
 		/// <exception cref="FrameworkException">Thrown in the event that the first element of raw data is not equal to 0x61, or the third element of raw data is not equal to 0x4F. Reason: inavlid response from command</exception>
 		public static Aid Parse(byte[] data)
 		{
-			// A fresh instance has a null Value, so Pix and ApplicationCode throw until Parse
-			// fills it.
+			// A fresh instance has a null Value, so Pix throws until Parse fills it.
 			Aid aidResponse = new Aid();
 			aidResponse._rid = Rid.Unknown;
 			// Inputs shorter than four bytes hold no AID length byte; the result keeps a null
-			// Value.
+			// Value, and its Rid and ApplicationCode are Unknown.
 			if (data.Length < 4)
 			{
 				// rid and apllicatin code unknown

@@ -618,7 +618,7 @@ namespace TULP2G.Protocol
 			for (byte i = 1; i <= fileSize / recordLength; i++)
 			{
 				byte[] record = ReadRecord(fileId, i, 0x04, recordLength);
-				progress.SetStatusMessage("TULP2G.Protocol.SIM.Status.ReadRecord", oldstatus + "\n  last updated record + " + record);
+				progress.SetStatusMessage("TULP2G.Protocol.SIM.Status.ReadRecord", oldstatus + "\n  last updated record + " + i);
 				// Record i lands at offset (i-1)*recordLength, e.g. the third 28-byte record
 				// starts at 56.
 				Array.Copy(record, 0, fileData, (i - 1) * recordLength, record.Length);

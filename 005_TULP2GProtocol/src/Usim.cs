@@ -87,7 +87,7 @@ namespace TULP2G.Protocol
       AddToUiccFiles("EFADN", "3F00/7F10/6F3A");
       AddToUiccFiles("EFFDN", "3F00/7F10/6F3B");
       AddToUiccFiles("EFSMS", "3F00/7F10/6F3C");
-      AddToUiccFiles("EFECCP", "3F00/7F10/2F4F");
+      AddToUiccFiles("EFECCP", "3F00/7F10/6F4F");
       AddToUiccFiles("EFMSISDN", "3F00/7F10/6F40");
       AddToUiccFiles("EFSMSP", "3F00/7F10/6F42");
       AddToUiccFiles("EFSMSS", "3F00/7F10/6F43");

@@ -43,7 +43,7 @@ namespace TULP2G.Protocol.AT_ETSI
 		
         public void SetPortName(string strPort)
         {
-            labelPort.Text = strPort;
+            LbPort.Text = strPort;
         }
     
         public void SetProcesMax(int x)

@@ -74,9 +74,9 @@ namespace TULP2G.Protocol.AT_ETSI
 			if (!req.Execute(this)) throw new AppSendException("Request error at command " + req.Command);
 			if (!(resp.Execute(this)))
 			{
-				// The loop runs while curSend is at most resend, so there are resend+1 extra
-				// attempts. For example, resend = 2 gives one first try plus three resends.
-				while (curSend  <= resend)
+				// The loop runs while curSend is below resend, so there are resend extra attempts.
+				// For example, resend = 2 gives one first try plus two resends.
+				while (curSend  < resend)
 				{
 					if (protocolPlugin.CurrentProgress.Cancel)
 						throw new AppCancelException("Cancel Operation");

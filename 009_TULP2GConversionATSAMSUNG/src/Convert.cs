@@ -32,9 +32,9 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			{
 				if(strEncoded[i].Equals('\n'))
 				{
-					// The codec is the text before "\r\n". The i-1 drops the "\r", and a line that
-					// starts with "\n" makes the length -1, so Substring throws.
-					codec = strEncoded.Substring(0,(i-1));
+					// The codec is the text before "\r\n". The i-1 drops the "\r"; a line that
+					// starts with "\n" gives an empty codec.
+					codec = strEncoded.Substring(0,Math.Max(i-1,0));
 
 					// The header line and its newline are removed from the caller's string through
 					// ref.
@@ -42,8 +42,8 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 					return codec;
 				}
 			}
-			// Returns null when there is no newline at all. The value "NONE" is never returned.
-			return null;
+			// Without a newline there is no codec: "NONE".
+			return codec;
 		}
 
 		/// <summary>

@@ -74,12 +74,17 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			while (!isLast && (nextIndex < decoded.Length)) //nextIndex = -1 == last
 			{
 				// For the first packet nextField is 0, so the search starts at the beginning. If
-				// no "+UPLU:" exists, nextField becomes -1.
+				// no "+UPLU:" is left, there are no more packets.
 				nextField = decoded.IndexOf("+UPLU:",nextField);
+				if (nextField == -1)
+					break;
 				nextIndex = decoded.IndexOf("+UPLU:",(nextField+6));
 				if (nextIndex == -1)
 				{
+					// The last packet ends before the OK, or at the end of a reply without it.
 					nextIndex = decoded.IndexOf("\r\nOK",(nextField+6));
+					if (nextIndex == -1)
+						nextIndex = decoded.Length;
 					isLast = true;
 				}
 
@@ -299,7 +304,7 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 							bData = bTemp;
 						}
 					}
-					return bData;
+					return bData == null ? new byte[0] : bData;
 				}
 			}
 

@@ -84,13 +84,17 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			// for the last packet.
 			while (!isLast && (nextIndex < decoded.Length)) //nextIndex = -1 == last
 			{
+				// An answer without packets, as for an empty file, ends here.
 				nextField = decoded.IndexOf("+FSFR: ",nextField);
+				if (nextField == -1)
+					break;
 				nextIndex = decoded.IndexOf("+FSFR: ",(nextField+6));
 				if (nextIndex == -1)
 				{
-					// If "\r\nOK" is also missing, nextIndex is -1 and the Substring length below
-					// becomes negative, so Substring throws.
+					// The last packet ends before the OK, or at the end of an answer without it.
 					nextIndex = decoded.IndexOf("\r\nOK",(nextField+6));
+					if (nextIndex == -1)
+						nextIndex = decoded.Length;
 					isLast = true;
 				}
 				string tmpStr = decoded.Substring(nextField,(nextIndex-nextField));
@@ -253,8 +257,7 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			{
 				get
 				{
-					// Returns the bytes read as ASCII. This throws if no package was added,
-					// because BinaryDataInBytes is then null.
+					// Returns the bytes read as ASCII.
 					return Encoding.ASCII.GetString(BinaryDataInBytes,0,BinaryDataInBytes.Length);
 				}
 			}
@@ -281,8 +284,7 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			{
 				get
 				{
-					// Stays null when no package was added, so callers that read Length throw on
-					// an empty file.
+					// An empty file, with no package, gives no bytes.
 					byte[] bData = null;
 					foreach(Package p in arPackages)
 					{
@@ -301,7 +303,7 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 							bData = bTemp;
 						}
 					}
-					return bData;
+					return bData == null ? new byte[0] : bData;
 				}
 			}
 

@@ -24,19 +24,23 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 		/// <param name="filename"></param>
 		public static void File(byte[] bBinary, string filename)
 		{
+			FileStream fs = null;
 			try
 			{
 				// CreateNew throws if the file already exists. An existing file is never
-				// overwritten, and that throw is swallowed below like any other I/O failure.
-				FileStream fs = new FileStream(filename,FileMode.CreateNew);
-				// The stream is only closed on success. After a failed write the handle is left
-				// for the finalizer.
+				// overwritten, and that throw is swallowed below; any other failure is thrown on.
+				fs = new FileStream(filename,FileMode.CreateNew);
 				fs.Write(bBinary,0,bBinary.Length);
 				fs.Flush();
-				fs.Close();
 			}
-			catch(Exception)
+			catch(IOException) when (fs == null && System.IO.File.Exists(filename))
 			{
+			}
+			finally
+			{
+				// The stream is closed whether the write succeeds or fails.
+				if (fs != null)
+					fs.Close();
 			}
 		}
 

@@ -430,6 +430,11 @@ namespace TULP2G.Conversion.IRMC.Encoder
             Match m_HardwareVersion = r_HardwareVersion.Match(strEncoded);
             tempDevInfo.Hardwareversion = m_HardwareVersion.Groups["hardwareversion"].Value;
                         
+            //HardwareDate
+            Regex r_HardwareDate = new Regex("HW-DATE:(?<hardwaredate>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");
+            Match m_HardwareDate = r_HardwareDate.Match(strEncoded);
+            tempDevInfo.Hardwaredate = m_HardwareDate.Groups["hardwaredate"].Value;
+
             //SoftwareVersion
             Regex r_SoftwareVersion = new Regex("SW-VERSION:(?<softwareversion>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");
             Match m_SoftwareVersion = r_SoftwareVersion.Match(strEncoded);
@@ -439,6 +444,16 @@ namespace TULP2G.Conversion.IRMC.Encoder
             Regex r_SoftwareDate = new Regex("SW-DATE:(?<softwaredate>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");
             Match m_SoftwareDate = r_SoftwareDate.Match(strEncoded);
             tempDevInfo.Softwaredate = m_SoftwareDate.Groups["softwaredate"].Value;
+
+            //FirmwareVersion
+            Regex r_FirmwareVersion = new Regex("FW-VERSION:(?<firmwareversion>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");
+            Match m_FirmwareVersion = r_FirmwareVersion.Match(strEncoded);
+            tempDevInfo.Firmwareversion = m_FirmwareVersion.Groups["firmwareversion"].Value;
+
+            //FirmwareDate
+            Regex r_FirmwareDate = new Regex("FW-DATE:(?<firmwaredate>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");
+            Match m_FirmwareDate = r_FirmwareDate.Match(strEncoded);
+            tempDevInfo.Firmwaredate = m_FirmwareDate.Groups["firmwaredate"].Value;
 
             //Serialnumber
             Regex r_Serialnumber = new Regex("SN:(?<serialnumber>["+Toolkit.RegularExpr.name_reg+"]+)\\s+");

@@ -60,9 +60,17 @@ namespace TULP2G.Conversion.IRMC.Encoder
 			m = rBuild.Match(strInfoLog);
 			hd = m.Groups["hd"].Value;
 
+			rBuild = new Regex("SAI:(?<sai>[" + RegularExpr.name_reg +"]*)\\s");
+			m = rBuild.Match(strInfoLog);
+			sai = m.Groups["sai"].Value;
+
 			rBuild = new Regex("SAT:(?<sat>[" + RegularExpr.name_reg +"]*)\\s");
 			m = rBuild.Match(strInfoLog);
 			sat = m.Groups["sat"].Value;
+
+			rBuild = new Regex("SAU:(?<sau>[" + RegularExpr.name_reg +"]*)\\s");
+			m = rBuild.Match(strInfoLog);
+			sau = m.Groups["sau"].Value;
 
 			rBuild = new Regex("DID:(?<did>[" + RegularExpr.name_reg +"]*)\\s");
 			m = rBuild.Match(strInfoLog);

@@ -32,7 +32,7 @@ namespace TULP2G.Conversion.IRMC.Encoder
             while( (start = strEncoded.IndexOf("BEGIN:VMSG")) != -1 &&
                    (end = strEncoded.IndexOf("END:VMSG")) != -1)
             {
-                end += 9;
+                end += 8;
                 string vnote = strEncoded.Substring(start, end - start) ;
                 strEncoded = strEncoded.Remove(start, end - start);
                 

@@ -399,7 +399,7 @@ namespace TULP2G.Conversion
                 }
                 if ((input[0] >= 197) && (input[0] <= 255))
                 {
-                    result = result + Convert.ToString(input[0] - 93, 10) + " wks";
+                    result = result + Convert.ToString(input[0] - 192, 10) + " wks";
                 }
             }
 
@@ -661,8 +661,8 @@ namespace TULP2G.Conversion
             {
                 byte[] input;   // Octet 1+ and further.
                 input = new byte[mTPDU.Length];
-                Array.Copy(mTPDU, (pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 3), input, 0,
-                    mTPDU.Length - (pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 3));
+                Array.Copy(mTPDU, (pointer + 1 + 1 + 1), input, 0,
+                    mTPDU.Length - (pointer + 1 + 1 + 1));
 
                 mDA = DecodePhoneNumberLTV(input, true);
             }
@@ -683,7 +683,7 @@ namespace TULP2G.Conversion
                         case 0x00: mDCSmeaning = mDCSmeaning + "0"; break;
                         case 0x01: mDCSmeaning = mDCSmeaning + "1, ME-specific"; break;
                         case 0x02: mDCSmeaning = mDCSmeaning + "2, SIM-specific"; break;
-                        case 0x03: mDCSmeaning = mDCSmeaning + "2, TE-specific"; break;
+                        case 0x03: mDCSmeaning = mDCSmeaning + "3, TE-specific"; break;
                     }
                     switch (mTPDU[pointer + 1] & 0x0C)
                     {
@@ -732,7 +732,7 @@ namespace TULP2G.Conversion
                     mDCSgroup = "Data coding/message class";
                     if ((mTPDU[pointer + 1] & 0x04) == 0x04)
                     {
-                        mDCSmeaning = "Default alphabet";
+                        mDCSmeaning = "8 bit data";
                     }
                     else
                     {
@@ -920,7 +920,7 @@ namespace TULP2G.Conversion
             }
             if (MTI == enumTP_MTI.SMS_COMMAND)
             {
-                mCDL = mTPDU[pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 1 + 1];
+                mCDL = mTPDU[pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 1 + 1 + 1];
             }
 
 
@@ -946,7 +946,7 @@ namespace TULP2G.Conversion
             // ----- Nr. 25: TP-FCS -----
             if ((MTI == enumTP_MTI.SMS_DELIVER_REPORT | MTI == enumTP_MTI.SMS_SUBMIT_REPORT) && (mTPDU[2] != 0xFF))
             {
-                mFCS = string.Format("0x%02x", mTPDU[1]);
+                mFCS = string.Format("0x{0:x2}", mTPDU[1]);
                 if ((mTPDU[1] >= 0x00) && (mTPDU[1] < 0x80))
                 {
                     mFCSlong = "Reserved";
@@ -1031,7 +1031,7 @@ namespace TULP2G.Conversion
             // ----- Nr. : SRQ -----
             if (MTI == enumTP_MTI.SMS_STATUS_REPORT)
             {
-                mSRQ = ((mTPDU[1] & 0x20) == 0x20 ? "The SMS-STATUS-REPORT is the result of an SMS-COMMAND  e.g. an enquiry" : "The SMS-STATUS-REPORT is the result of a SMS-SUBMIT");
+                mSRQ = ((mTPDU[mTPDU[0] + 1] & 0x20) == 0x20 ? "The SMS-STATUS-REPORT is the result of an SMS-COMMAND  e.g. an enquiry" : "The SMS-STATUS-REPORT is the result of a SMS-SUBMIT");
             }
             // ----- Nr. 26: UD ----
             if (MTI == enumTP_MTI.SMS_DELIVER)
@@ -1055,7 +1055,7 @@ namespace TULP2G.Conversion
             }
             if (MTI == enumTP_MTI.SMS_COMMAND)
             {
-                PDUType3Addition = pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 1 + 1 + 1;
+                PDUType3Addition = pointer + 1 + 1 + (mTPDU[pointer + 3] + 1) / 2 + 1 + 1 + 1 + 1;
             }
 
             // UDHI = true
@@ -1081,7 +1081,7 @@ namespace TULP2G.Conversion
                     }
                     if (mTPDU[PDUType3Addition + t] == 0x01)
                     {
-                        String.Format(
+                        mSRQ = String.Format(
                             "Special SMS message: \"{0}\", {1}, {2} message(s) waiting",
                             ((mTPDU[PDUType3Addition + t + 2] & 0x7F) == 0x00 ? "voice message waiting" :
                             ((mTPDU[PDUType3Addition + t + 2] & 0x7F) == 0x01 ? "fax message waiting" :
@@ -1101,13 +1101,13 @@ namespace TULP2G.Conversion
                 byte[] input;
                 if (mUDHI == "Present")
                 {
-                    input = new byte[mUDL - (mUDHL + 1)];
-                    Array.Copy(mTPDU, PDUType3Addition, input, 0, mUDL - (mUDHL + 1));
+                    input = new byte[mCDL - (mUDHL + 1)];
+                    Array.Copy(mTPDU, PDUType3Addition + mUDHL + 1, input, 0, mCDL - (mUDHL + 1));
                 }
                 else
                 {
-                    input = new byte[mUDL];
-                    Array.Copy(mTPDU, PDUType3Addition, input, 0, mUDL);
+                    input = new byte[mCDL];
+                    Array.Copy(mTPDU, PDUType3Addition, input, 0, mCDL);
                 }
                 mCD = ConvertBits.ViewHex(input);
             }
@@ -1147,7 +1147,7 @@ namespace TULP2G.Conversion
                                 }
                                 else
                                 {
-                                    mUD = ConvertBits.HexBytes2HexString(input).Substring(2 * mUDHL);
+                                    mUD = ConvertBits.HexBytes2HexString(input).Substring(2 * (mUDHL + 1));
                                 }
                                 break;
                             }
@@ -1190,7 +1190,7 @@ namespace TULP2G.Conversion
                 }
                 else // mDCSgroup == "Data coding/message class"
                 {
-                    byte[] payload = new byte[1];
+                    byte[] payload = input;
 
                     if (mUDHI != "Present")
                     {

@@ -116,9 +116,9 @@ namespace TULP2G.Protocol.OBEX
 							switch(node.LocalName)
 							{
 								case "folder":
-									if(SetPath(node.Attributes.Item(0).Value))
+									if(SetPath(node.Attributes["name"].Value))
 									{
-										stPath.Push(node.Attributes.Item(0).Value);
+										stPath.Push(node.Attributes["name"].Value);
 										proc.Framework.CreateItem("Protocol.OBEX.ProtocolPlugin.OBEXFOLDERXML."+GetFullPath(ref stPath), node.ParentNode.OuterXml ,"OBEX",TULP2G.Output.StorageTypes.Storage, TULP2G.Output.ItemTypes.Data);
 										proc.CurrentProgress.SetStatusMessage("","Setting path: "+GetFullPath(ref stPath));
 										if(!GetFileStruct())
@@ -131,9 +131,12 @@ namespace TULP2G.Protocol.OBEX
 									break;
 								case "file":
 									byte[] data=null;
-									proc.CurrentProgress.SetStatusMessage("","Getting file: "+GetFullPath(ref stPath)+node.Attributes.Item(0).Value);
-									if((data=GetFile(node.Attributes.Item(0).Value,node.Attributes.Item(1).Value))!=null)
-										proc.Framework.CreateItem("Protocol.OBEX.ProtocolPlugin.OBEXFILE."+GetFullPath(ref stPath)+node.Attributes.Item(0).Value,data,"OBEX",TULP2G.Output.StorageTypes.File, TULP2G.Output.ItemTypes.Data);
+									// The attributes are taken by name; a file listed without its size is
+									// read as one of size 0.
+									XmlAttribute size=node.Attributes["size"];
+									proc.CurrentProgress.SetStatusMessage("","Getting file: "+GetFullPath(ref stPath)+node.Attributes["name"].Value);
+									if((data=GetFile(node.Attributes["name"].Value,size==null ? "0" : size.Value))!=null)
+										proc.Framework.CreateItem("Protocol.OBEX.ProtocolPlugin.OBEXFILE."+GetFullPath(ref stPath)+node.Attributes["name"].Value,data,"OBEX",TULP2G.Output.StorageTypes.File, TULP2G.Output.ItemTypes.Data);
 									break;
 							}
 							break;
@@ -198,7 +201,8 @@ namespace TULP2G.Protocol.OBEX
 				if(proc.CurrentProgress.Cancel)
 					return null;
 			}
-			while(response.FrameType!=Frame.enFrameType.NOT_FOUND && response.FrameType!=Frame.enFrameType.BAD_REQUEST);
+			// Only a CONTINUE asks for the next part; any other reply, or none, ends the transfer.
+			while(response.FrameType==Frame.enFrameType.CONTINUE);
 			return null;
 		}
 
@@ -367,7 +371,7 @@ namespace TULP2G.Protocol.OBEX
 			if(data==null)
 				return null;
 
-			string cad=System.Text.ASCIIEncoding.ASCII.GetString(data);
+			string cad=System.Text.Encoding.UTF8.GetString(data);
 			Regex expr=new Regex("name=\"(?<name>[\\w\\d]*&[\\.\\w\\d]*)\"");			
 			cad=expr.Replace(cad, new MatchEvaluator(this.ReplaceAmp));
 			XmlDocument doc=new XmlDocument();

@@ -152,9 +152,10 @@ namespace TULP2G.Protocol.OBEX
 		}
 		public void Initialize()
 		{
-			RegistryKey myKey=Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("DRADENOR").OpenSubKey("TULP2G");
+			RegistryKey myKey=Registry.LocalMachine.OpenSubKey("Software\\DRADENOR\\TULP2G");
 			
 			string dir=(string) myKey.GetValue("PluginDirectory");
+			myKey.Close();
 			dir+="\\obex-folder-listing.dtd";
 
 			progress = new Progress();
@@ -193,7 +194,7 @@ namespace TULP2G.Protocol.OBEX
 		{
 			OpenFileDialog dlg=new OpenFileDialog();
 			dlg.Filter="dtd files (*.dtd)|*.dtd";
-			dlg.InitialDirectory=(string)Settings[4].EnteredValue;
+			dlg.InitialDirectory=System.IO.Path.GetDirectoryName((string)Settings[4].EnteredValue);
 			if(DialogResult.OK==dlg.ShowDialog())
 			{
 				Settings[4].EnteredValue=dlg.FileName;

@@ -353,6 +353,7 @@ namespace TULP2G.UI {
 			if (DialogResult.OK == form.ShowDialog(this)) {
 				_conversionList = form.ConversionList;
 			}
+			form.Dispose();
 		}
 		
 		/// <summary>

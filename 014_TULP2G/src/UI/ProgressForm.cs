@@ -70,6 +70,8 @@ namespace TULP2G.UI {
 			// The first tick comes after 500 ms and then every _progresstime ms, on a thread-pool
 			// thread. That is why Progress marshals to the UI thread.
 			_timer = new System.Threading.Timer(_timerdelegate, null, 500, _progresstime);
+			// However the form closes, by OK or by its close box, the ticks stop with it.
+			this.Closed += delegate { _timer.Dispose(); };
 			
 			_toolTip = new ToolTip();
 			Framework.GetFramework().SetLocalizedText(this, _toolTip, "GUI.ProgressForm");

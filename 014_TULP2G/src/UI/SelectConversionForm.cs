@@ -104,6 +104,10 @@ namespace TULP2G.UI {
 				if (components != null) {
 					components.Dispose();
 				}
+				// The tool tip is not in components, so it goes with the form here.
+				if (tt != null) {
+					tt.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}
