@@ -82,6 +82,23 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
+		public void SmsListingGivesValidityInWeeksEightBitDataAndTheRecipientOfACommand()
+		{
+			XmlElement item = Convert("CMGL.SM", "AT+CMGL=4::\r\n"
+				+ "+CMGL: 1,3,,23\r\n0011000B916407281553F80000C50AE8329BFD4697D9EC37\r\n"
+				+ "+CMGL: 2,1,,26\r\n00440B911346610089F600049930925161958008050003CC02014142\r\n"
+				+ "+CMGL: 3,1,,22\r\n00040B911346610089F600F49930925161958003000102\r\n"
+				+ "+CMGL: 4,3,,17\r\n0002050001070B916407281553F803414243\r\n\r\nOK\r\n");
+			XmlNodeList sms = item.SelectNodes("Decoded/SMS");
+			Assert.Equal("5 wks", sms[0].SelectSingleNode("ValidityPeriod").InnerText);
+			// 8-bit data after a header; data of the data coding/message class group, not text.
+			Assert.Equal("4142", sms[1].SelectSingleNode("Text").InnerText);
+			Assert.Equal("00 01 02", sms[2].SelectSingleNode("Text").InnerText);
+			Assert.Equal("SMS_COMMAND", sms[3].SelectSingleNode("Type").InnerText);
+			Assert.Equal("+46708251358", sms[3].SelectSingleNode("Recipient").InnerText);
+		}
+
+		[Fact]
 		public void IdentityComesThroughAsItsReplyAndOtherDataTypesAreLeft()
 		{
 			XmlElement item = Convert("CGMI", "AT+CGMI::\r\nNokia\r\n\r\nOK\r\n");

@@ -104,14 +104,20 @@ namespace TULP2G.Tests
 			Assert.Equal("+31687654321", Text(item, "Decoded/VMSG/To"));
 			Assert.Equal("2004-03-07 10:15:00", Text(item, "Decoded/VMSG/Date"));
 			Assert.Equal("See you\nat eight", Text(item, "Decoded/VMSG/Body"));
+
+			// A message that ends with its END:VMSG, without a line break after it.
+			item = Convert("VMSG.in", "BEGIN:VMSG\r\nVERSION:1.1\r\nX-IRMC-BOX:INBOX\r\nEND:VMSG");
+			Assert.Equal("INBOX", Text(item, "Decoded/VMSG/Box"));
 		}
 
 		[Fact]
 		public void InfoLogGivesItsRecordCounts()
 		{
 			XmlElement item = Convert("InfoLog.PB",
-				"Total-Records:12\r\nMaximum-Records:500\r\nLast-Used-Index:13\r\nIEL:0x02\r\nDID:1234\r\n");
+				"Total-Records:12\r\nMaximum-Records:500\r\nLast-Used-Index:13\r\nIEL:0x02\r\nSAI:YES\r\nSAU:NO\r\nDID:1234\r\n");
 			Assert.Equal("InfoLog", Text(item, "Heading"));
+			Assert.Equal("YES", Text(item, "Decoded/INFOLOG/SAI"));
+			Assert.Equal("NO", Text(item, "Decoded/INFOLOG/SAU"));
 			Assert.Contains("12", item.SelectSingleNode("Decoded").InnerXml);
 			Assert.Contains("500", item.SelectSingleNode("Decoded").InnerXml);
 		}
@@ -120,12 +126,16 @@ namespace TULP2G.Tests
 		public void DeviceInfoGivesTheDevice()
 		{
 			XmlElement item = Convert("DeviceInfo",
-				"MANU:Sony Ericsson\r\nMOD:T610\r\nSN:350123456789012\r\nIRMC-VERSION:1.1\r\nSW-DATE:20030506\r\n");
+				"MANU:Sony Ericsson\r\nMOD:T610\r\nSN:350123456789012\r\nIRMC-VERSION:1.1\r\nSW-DATE:20030506\r\n"
+				+ "HW-DATE:20020304\r\nFW-VERSION:R1A\r\nFW-DATE:20030102\r\n");
 			string decoded = item.SelectSingleNode("Decoded").InnerXml;
 			Assert.Contains(">Sony Ericsson<", decoded);
 			Assert.Contains(">T610<", decoded);
 			Assert.Contains(">350123456789012<", decoded);
 			Assert.Contains(">2003-05-06<", decoded);
+			Assert.Equal("2002-03-04", Text(item, "Decoded//Hardwaredate"));
+			Assert.Equal("R1A", Text(item, "Decoded//Firmwareversion"));
+			Assert.Equal("2003-01-02", Text(item, "Decoded//Firmwaredate"));
 		}
 
 		[Fact]

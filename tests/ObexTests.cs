@@ -80,12 +80,13 @@ namespace TULP2G.Tests
 		public void ObexRunReadsTheFolderTreeAndEveryFile()
 		{
 			string big = new string('x', 3000) + "end";
-			string phone = Phone("Pictures/a.txt", "first", "Pictures/Sub/b.txt", "second", "big.txt", big);
+			string phone = Phone("Pictures/a.txt", "first", "Pictures/Sub/b.txt", "second", "big.txt", big, "Pictures/Bäume.txt", "third");
 			Hashtable items = Run(Loaded<TULP2G.Protocol.OBEX.ProtocolPlugin>(PluginTypes.Input), Socket(phone));
 
 			Assert.Equal("first", Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.Pictures\\a.txt"));
 			Assert.Equal("second", Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.Pictures\\Sub\\b.txt"));
 			Assert.Equal(big, Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.big.txt"));
+			Assert.Equal("third", Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFILE.Pictures\\Bäume.txt"));
 			string root = Content(items, "Protocol.OBEX.ProtocolPlugin.OBEXFFILESTRUCT.");
 			Assert.Contains("<folder name=\"Pictures\"", root);
 			Assert.Contains("<file name=\"big.txt\" size=\"3003\"", root);

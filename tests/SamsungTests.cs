@@ -66,6 +66,35 @@ namespace TULP2G.Tests
 		}
 
 		[Fact]
+		public void FilesThePhoneSendsNothingOrAnErrorForDoNotStopTheRun()
+		{
+			string script = Script.Replace("> AT+UPLU=1\n+UPLL:1,2004/03/07:12:30,\n+UPLU:1,5,1,\"HELLO\n+UPLU:1,5,2,\"WORLD\nOK\n", "> AT+UPLU=1\n")
+				.Replace("> AT+FSDL=\"/\"\n+FSDL: 1,\"a.txt\",0,\"\",0,10,0,0,\"\",\"\",\"\"\nOK\n", "> AT+FSDL=\"/\"\n+FSDL: BUSY\n")
+				.Replace("+FSFR: 0,\"s1.mid\",0,\"\",0,3,0,\"\",\"\",\"\",0\n+FSFR: 3, 1,ONE\n#OK#\nOK\n", "")
+				.Replace("+FSFR: 0,\"s2.mid\",0,\"\",0,3,0,\"\",\"\",\"\",0\n+FSFR: 3, 1,TWO\n#OK#\nOK\n", "ERROR\n");
+			// No reply for the UPLU file and for s1.mid, where no reply is not an error; a page
+			// without files or end in the root listing; and ERROR for s2.mid.
+			ProtocolPlugin samsung = ObexTests.Loaded<ProtocolPlugin>(PluginTypes.Protocol);
+			samsung.Settings[(int)TULP2G.Protocol.AT_ETSI.ProtocolPlugin.enOptions.RESENDERROR].EnteredValue = false;
+			Investigation inv;
+			try
+			{
+				inv = Run(script, false);
+			}
+			finally
+			{
+				samsung.Settings[(int)TULP2G.Protocol.AT_ETSI.ProtocolPlugin.enOptions.RESENDERROR].EnteredValue = true;
+			}
+			Assert.Single(Items(inv, "UPLU_Failed"));
+			Assert.Empty(Items(inv, "UPLU"));
+			ArrayList files = Items(inv, "FSFR");
+			Assert.Single(files);
+			Assert.Equal("\r\nERROR\r\n", (string)files[0]);
+			Assert.Equal(2, Items(inv, "RCXR").Count);
+			Assert.Single(Items(inv, "INFO"));
+		}
+
+		[Fact]
 		public void ProbingGivesTheFailedItemOfAMissingCommand()
 		{
 			string probes = "";
@@ -129,6 +158,33 @@ namespace TULP2G.Tests
 			Assert.Equal("ONE", File.ReadAllText(Path.Combine(folder, "s1.mid")));
 			Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(folder), "evil.txt")));
 			Assert.Equal(4, Directory.GetFiles(folder).Length);
+		}
+
+		[Fact]
+		public void ConversionWritesEmptyAndUnterminatedFilesAndReportsAFailedWrite()
+		{
+			Investigation inv = new Investigation("Files", "Examiner");
+			string[] replies = new string[] {
+				"UPLU", "empty\r\n\r\n+UPLL:1,2004/03/07:12:30,\r\n\r\nOK\r\n",
+				"UPLU", "cut\r\n\r\n+UPLL:2,2004/03/07:12:30,\r\n+UPLU:2,5,1,\"HELLO\r\n+UPLU:2,5,2,\"WORLD\r\n",
+				"FSFR", "\r\n+FSFR: 0,\"e.txt\",0,\"\",0,0,0,\"\",\"\",\"\",0\r\n\r\nOK\r\n",
+				"FSFR", "\r\n+FSFR: 0,\"c.txt\",0,\"\",0,10,0,\"\",\"\",\"\",0\r\n+FSFR: 10, 1,HELLO\r\n#\r\n\r\n+FSFR: 10, 2,WORLD\r\n#OK#\r\n",
+				"FSFR", "\r\n+FSFR: 0,\"d.txt\",0,\"\",0,3,0,\"\",\"\",\"\",0\r\n+FSFR: 3, 1,ONE\r\n#OK#\r\n\r\nOK\r\n" };
+			for (int i = 0; i < replies.Length; i += 2)
+				inv.Add(new InvItem(ProtocolPlugin.ROOTNODE_NAME + "." + replies[i], Encoding.ASCII.GetBytes(replies[i + 1]), "SAMSUNGAT", StorageTypes.Binary, ItemTypes.Configuration));
+			TULP2G.Conversion.AT_SAMSUNG.ConversionPlugin conversion = ObexTests.Loaded<TULP2G.Conversion.AT_SAMSUNG.ConversionPlugin>(PluginTypes.Conversion);
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			conversion.Settings[1].EnteredValue = folder;
+			// A folder where d.txt should be written: the write fails.
+			Directory.CreateDirectory(Path.Combine(folder, "d.txt"));
+			Framework.GetFramework().CurrentErrorText = "";
+
+			Framework.GetFramework().CreateReport(new IConversionPlugin[] { conversion }, new Investigation[] { inv });
+			Assert.Equal("", File.ReadAllText(Path.Combine(folder, "empty.jpg")));
+			Assert.Equal("HELLOWORLD", File.ReadAllText(Path.Combine(folder, "cut.jpg")));
+			Assert.Equal("", File.ReadAllText(Path.Combine(folder, "e.txt")));
+			Assert.Equal("HELLOWORLD", File.ReadAllText(Path.Combine(folder, "c.txt")));
+			Assert.Contains(ProtocolPlugin.ROOTNODE_NAME + ".FSFR", Framework.GetFramework().CurrentErrorText);
 		}
 	}
 }

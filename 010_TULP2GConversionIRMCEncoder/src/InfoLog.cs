@@ -75,8 +75,6 @@ namespace TULP2G.Conversion.IRMC.Encoder
 				XmlElement elHD = elInfoLog.OwnerDocument.CreateElement("HD");
 				elHD.InnerText = el.HD;
 				elInfoLog.AppendChild(elHD);
-				// SAI and SAU are never parsed in ElementInfoLog, so these two elements are always
-				// written empty.
 				XmlElement elSAT = elInfoLog.OwnerDocument.CreateElement("SAT");
 				elSAT.InnerText = el.SAT;
 				elInfoLog.AppendChild(elSAT);

@@ -1118,7 +1118,7 @@ namespace TULP2G.Conversion
             {
                 string result;
                 byte[] input;   // Octet 1+ and further.
-                input = new byte[mTPDU.Length - PDUType3Addition + 1];
+                input = new byte[mTPDU.Length - PDUType3Addition];
                 Array.Copy(mTPDU, PDUType3Addition, input, 0, mTPDU.Length - PDUType3Addition);
 
                 if (mDCSgroup != "Data coding/message class")
