@@ -87,9 +87,8 @@ namespace TULP2G.Tests
 			}
 			Assert.Single(Items(inv, "UPLU_Failed"));
 			Assert.Empty(Items(inv, "UPLU"));
-			ArrayList files = Items(inv, "FSFR");
-			Assert.Single(files);
-			Assert.Equal("\r\nERROR\r\n", (string)files[0]);
+			Assert.Empty(Items(inv, "FSFR"));
+			Assert.Single(Items(inv, "FSFR_Failed"));
 			Assert.Equal(2, Items(inv, "RCXR").Count);
 			Assert.Single(Items(inv, "INFO"));
 		}

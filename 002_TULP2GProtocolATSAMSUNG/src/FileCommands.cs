@@ -226,10 +226,16 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				Regex reg = new Regex(parameterz2.ToString());
 
 				Match m = reg.Match(p.response.Data);
+				// A reply without the header, such as an ERROR, gives an error item, and the next
+				// file is read.
+				if(!m.Success)
+				{
+					procPlugin.Framework.CreateErrorItem(ProtocolPlugin.ROOTNODE_NAME + "." + ProtocolPlugin.FSFR_NODE_NAME + "_Failed", "Reading file " + file + " failed", TULP2G.Output.ErrorClass.Supportability, TULP2G.Output.ErrorSeverity.Minor);
+					continue;
+				}
 				// Progress gets one step per 512 bytes of the size field, e.g. 1300 bytes gives 2
-				// steps; the step count is capped below. A reply without the header, such as an
-				// ERROR, gives no steps and is stored as it came.
-				procPlugin.CurrentProgress.MaxSteps = m.Success ? int.Parse(m.Groups["parm6"].Value)/512 : 0;
+				// steps; the step count is capped below.
+				procPlugin.CurrentProgress.MaxSteps = int.Parse(m.Groups["parm6"].Value)/512;
 				procPlugin.CurrentProgress.CurrentStep = 0;
 				while(p.response.HasData() == true) 
 				{
