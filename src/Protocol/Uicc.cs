@@ -223,18 +223,18 @@ namespace TULP2G.Protocol
 						byte length = result[i + 1];
 						// Each copy holds tag, length and content, e.g. length 0x10 gives an
 						// 18-byte template.
-						byte[] ssss = new byte[length + 2];
+						byte[] template = new byte[length + 2];
 
 						int a;
 						for (a = 0; a < length + 2; a++)
 						{
-							ssss[a] = result[i++];
+							template[a] = result[i++];
 						}
 						// Skips the padding after each template, so the next template is expected at
 						// the start of the next record.
 						i += dir.RecordLength - (length + 2);
 
-						Aid aid = Aid.Parse(ssss);
+						Aid aid = Aid.Parse(template);
 						// Only USIM applications are kept; other AIDs in EF-DIR are ignored.
 						if (aid.ApplicationCode == ApplicationCode.ThreeGppUsim)
 						{
@@ -665,9 +665,9 @@ namespace TULP2G.Protocol
 			else
 			{
 				// Strips the trailing two status bytes.
-				byte[] ziptDataObject = new Byte[APDUResponse.Length - 2];
-				Array.Copy(APDUResponse, 0, ziptDataObject, 0, APDUResponse.Length - 2);
-				return ziptDataObject;
+				byte[] dataObject = new Byte[APDUResponse.Length - 2];
+				Array.Copy(APDUResponse, 0, dataObject, 0, APDUResponse.Length - 2);
+				return dataObject;
 			}
 		}
 
@@ -681,8 +681,8 @@ namespace TULP2G.Protocol
 			{
 				progress.SetStatusMessage("TULP2G.Protocol.SIM.Status.ReadRecord", oldstatus + "\n  record " + (i + 1));
 				byte p1 = (byte)(i + 1);
-				byte[] ziptDataObject = ReadRecord(fileId, p1, 0x04, recordLength);
-				Array.Copy(ziptDataObject, 0, fileData, i * recordLength, ziptDataObject.Length);
+				byte[] dataObject = ReadRecord(fileId, p1, 0x04, recordLength);
+				Array.Copy(dataObject, 0, fileData, i * recordLength, dataObject.Length);
 			}
 		}
 
@@ -697,8 +697,8 @@ namespace TULP2G.Protocol
 			{
 				// Offset goes into P1 (high) and P2 (low), e.g. chunk 3 gives 600 = 0x0258.
 				ConvertBits.Int2TwoBytes(ref p1, ref p2, i * ChunckSize);
-				byte[] ziptDataObject = ReadBinary(fileId, p1, p2, ChunckSize);
-				Array.Copy(ziptDataObject, 0, fileData, i * ChunckSize, ziptDataObject.Length);
+				byte[] dataObject = ReadBinary(fileId, p1, p2, ChunckSize);
+				Array.Copy(dataObject, 0, fileData, i * ChunckSize, dataObject.Length);
 			}
 			ConvertBits.Int2TwoBytes(ref p1, ref p2, (fileSize / ChunckSize) * ChunckSize);
 			// Remainder fits a byte because ChunckSize is 200; 450 bytes gives two full chunks and
@@ -706,8 +706,8 @@ namespace TULP2G.Protocol
 			byte readrest = (byte)(fileSize % ChunckSize);
 			if (readrest > 0)
 			{
-				byte[] ziptDataObject = ReadBinary(fileId, p1, p2, readrest);
-				Array.Copy(ziptDataObject, 0, fileData, fileSize - readrest, ziptDataObject.Length);
+				byte[] dataObject = ReadBinary(fileId, p1, p2, readrest);
+				Array.Copy(dataObject, 0, fileData, fileSize - readrest, dataObject.Length);
 			}
 		}
 		#endregion Private Members: ReadFile; CreateFileList; SelectFile; Read...; FileExists; %IsConnected%
