@@ -4,10 +4,10 @@ namespace TULP2G.Conversion {
         /// <summary>
         /// Mask for bits 4 to 6 of a number-type byte.
         /// </summary>
-        internal const byte TonBits = (byte)0x70;   // 0111 0000
+        internal const byte TonBits = 0x70;   // 0111 0000
 		/// <summary>
 		/// Value those masked bits take for an international number.
 		/// </summary>
-		internal const byte InternationalNumber = (byte)0x10;
+		internal const byte InternationalNumber = 0x10;
 	}
 }

@@ -78,7 +78,7 @@ namespace TULP2G.Conversion
         }
 
         public int LengthOfFollowingData {
-            get { return (int) (_header[12]); }
+            get { return _header[12]; }
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace TULP2G.Conversion
                         FileStructure == FileStructure.LINEAR_FIXED
                         || FileStructure == FileStructure.CYCLIC
                     ) 
-                        return (int)_header[14];
+                        return _header[14];
                 }
                 return -1;
             }
@@ -207,7 +207,7 @@ namespace TULP2G.Conversion
         public int NumberOfDirectChildDFs {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)  _header[14];
+                    return _header[14];
                 else
                     return -1;
             }
@@ -216,7 +216,7 @@ namespace TULP2G.Conversion
         public int NumberOfDirectChildEFs {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int) _header[15];
+                    return _header[15];
                 else
                     return -1;
             }
@@ -225,7 +225,7 @@ namespace TULP2G.Conversion
         public int NumberOfCodes {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)_header[16];
+                    return _header[16];
                 else
                     return -1;
             }
@@ -249,7 +249,7 @@ namespace TULP2G.Conversion
         public int FalseRepresentationsRemainingCHV1 {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)(_header[18] & 0x0F);
+                    return _header[18] & 0x0F;
                 else
                     return -1;
             }
@@ -267,7 +267,7 @@ namespace TULP2G.Conversion
         public int FalseRepresentationsRemainingUnblockCHV1 {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)(_header[19] & 0x0F);
+                    return _header[19] & 0x0F;
                 else
                     return -1;
             }
@@ -285,7 +285,7 @@ namespace TULP2G.Conversion
         public int FalseRepresentationsRemainingCHV2 {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)(_header[20] & 0x0F);
+                    return _header[20] & 0x0F;
                 else
                     return -1;
             }
@@ -303,7 +303,7 @@ namespace TULP2G.Conversion
         public int FalseRepresentationsRemainingUnblockCHV2 {
             get {
                 if (FileType == FileType.DF || FileType == FileType.MF)
-                    return (int)(_header[21] & 0x0F);
+                    return _header[21] & 0x0F;
                 else
                     return -1;
             }

@@ -67,7 +67,7 @@ namespace TULP2G.Protocol
 					{
 						// The application code is the first two PIX bytes, i.e. AID bytes 5 and 6,
 						// read big-endian.
-						_applicationCode = (ApplicationCode)(bytesToEnum(typeof(ApplicationCode), Pix, 0, (byte)2));
+						_applicationCode = (ApplicationCode)(bytesToEnum(typeof(ApplicationCode), Pix, 0, 2));
 					}
 					catch(FrameworkException ex)
 					{
@@ -89,7 +89,7 @@ namespace TULP2G.Protocol
 					// An AID of 16 bytes gives an 11-byte PIX; Value must be set and at least five
 					// bytes long, or this throws.
 					_pix = new byte[pixLength];
-					for (byte i = (byte)Aid.ridLenght, k = 0; k < pixLength; i++, k++)
+					for (byte i = Aid.ridLenght, k = 0; k < pixLength; i++, k++)
 						_pix[k] = _aid[i];
 				}
 				return _pix;

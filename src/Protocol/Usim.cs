@@ -649,7 +649,7 @@ namespace TULP2G.Protocol
           {
             // Parse PBR file          
             var pbrLinearFixedStructure = UsimSelectFileResponse.Parse(fileHeaderPbrFile);
-            var arrPhonebooks = new System.Collections.Generic.List<Phonebook>((int)pbrLinearFixedStructure.NumberOfRecords);
+            var arrPhonebooks = new System.Collections.Generic.List<Phonebook>(pbrLinearFixedStructure.NumberOfRecords);
             var recordPbrFile = new byte[pbrLinearFixedStructure.RecordLength];
 
             for (var i = 0; i < pbrLinearFixedStructure.NumberOfRecords; i++)
@@ -679,7 +679,7 @@ namespace TULP2G.Protocol
             var bf = new BinaryFormatter();
             // A leading zero byte is written ahead of the BinaryFormatter stream, so any reader
             // must skip it before it deserializes.
-            ms.WriteByte((byte)0);
+            ms.WriteByte(0);
             bf.Serialize(ms, arrPhonebooks);
             // ToArray still works after Close on a MemoryStream, so the bytes are read after the
             // stream is closed.
@@ -786,7 +786,7 @@ namespace TULP2G.Protocol
       // Returns the amount of PIN verification attempt left
       if (response[0] == 0x63)
       {
-        return (byte)(response[1] & (byte)0x0F);
+        return (byte)(response[1] & 0x0F);
       }
 
       return 0;

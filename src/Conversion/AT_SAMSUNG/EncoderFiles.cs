@@ -54,8 +54,6 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			byte[] bytes = System.Convert.FromBase64String(strEncoded);
 			string decoded = System.Text.Encoding.ASCII.GetString(bytes);
 			
-			StringBuilder strbParm = new StringBuilder();
-
 			FileElement fEl = new FileElement();
 
 			// The file name is the first run of allowed characters followed by whitespace.

@@ -58,7 +58,6 @@ namespace TULP2G.Conversion.AT_SAMSUNG
 			// copy loop below depends on this.
 			byte[] bytes = System.Convert.FromBase64String(strEncoded);
 			string decoded = System.Text.Encoding.ASCII.GetString(bytes);
-			StringBuilder strbParm = new StringBuilder();
 			FileElement fEl = new FileElement();
 
 			StringBuilder sb1 = new StringBuilder();

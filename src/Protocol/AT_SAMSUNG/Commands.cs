@@ -221,7 +221,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 					if(result != null)
 					{
 						currLength = result.Length; //save current length
-						buffer = new byte[p.response.BinaryData.Length + (int)currLength];
+						buffer = new byte[p.response.BinaryData.Length + currLength];
 						result.CopyTo(buffer,0);
 					}
 					else 

@@ -68,14 +68,14 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				if(rootPath.EndsWith("/") == true)
 				{
 					//Get the files for the joined path. Which means the concatenation of the root path and the sub directory path.
-					GetFiles(rootPath + (string)path);
+					GetFiles(rootPath + path);
 					//because the current directory was deleted with with the last GetFiles(), add the directory again.
 					ListPath(rootPath);
 				}
 				else //rootpath doesn't end with the '/' char
 				{
 					//Get the files for the joined path. Which means the concatenation of the root path and the sub directory path.
-					GetFiles(rootPath + "/" + (string)path);
+					GetFiles(rootPath + "/" + path);
 					//because the current directory was deleted with with the last GetFiles(), add the directory again.
 					ListPath(rootPath);
 				}

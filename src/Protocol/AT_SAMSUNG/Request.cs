@@ -43,9 +43,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				return false;
 			}
  
-			byte[] bar = new byte[curr.GetLength(0)];
-
-			bar = this.unicode.GetBytes(cmdstr);
+			byte[] bar = this.unicode.GetBytes(cmdstr);
 			// Characters outside ASCII become the encoding's replacement character, so only ASCII
 			// commands reach the phone unchanged.
 			byte[] asciiBytes = System.Text.Encoding.Convert(this.unicode, this.ascii,bar);

@@ -879,7 +879,7 @@ namespace TULP2G.Protocol.IRMC
             Get get = null;  
             if (! ConnectID) {
                 // nothing to send
-                get = new Get((byte)0x01, name + '\0', true);
+                get = new Get(0x01, name + '\0', true);
             }
             else
             {
@@ -889,7 +889,7 @@ namespace TULP2G.Protocol.IRMC
                 // The 4 zero bytes fill the connection-id header when ConnectID is set. The name
                 // part is the same in both branches.
                 get = new Get((byte)Frame.enHeaderId.CONNECTION_ID, b, 
-                               (byte)0x01, name + '\0', true);
+                               0x01, name + '\0', true);
             }
 
             Frame frame = new Frame(get);
@@ -1037,9 +1037,8 @@ namespace TULP2G.Protocol.IRMC
             }
             status = enStatus.CONNECTING;
 
-            // The offered size is Frame.MAX_PACKAGE_SIZE + 5.
             Connect connect = new Connect((byte)Frame.enOpVersion.VERSION, 
-                                          (short)(Frame.MAX_PACKAGE_SIZE + 5), 
+                                          Frame.MAX_PACKAGE_SIZE + 5, 
                                           ASCIIEncoding.ASCII.GetBytes(strService));
             Frame frame = new Frame(connect);
             comm.Send(frame.GetFrame());

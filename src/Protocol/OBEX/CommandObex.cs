@@ -361,23 +361,23 @@ namespace TULP2G.Protocol.OBEX
 		
 		private string ReplaceAmp(Match m)
 		{
-			string cad=m.Value.Substring(0,m.Value.IndexOf('&'));
-			cad+="&amp;";
-			cad+=m.Value.Substring(m.Value.IndexOf('&')+1);
-			return cad;
+			string escaped=m.Value.Substring(0,m.Value.IndexOf('&'));
+			escaped+="&amp;";
+			escaped+=m.Value.Substring(m.Value.IndexOf('&')+1);
+			return escaped;
 		}
 		private XmlNode GetXmlDirStruct(byte[] data)	
 		{		
 			if(data==null)
 				return null;
 
-			string cad=System.Text.Encoding.UTF8.GetString(data);
+			string escaped=System.Text.Encoding.UTF8.GetString(data);
 			Regex expr=new Regex("name=\"(?<name>[\\w\\d]*&[\\.\\w\\d]*)\"");			
-			cad=expr.Replace(cad, new MatchEvaluator(this.ReplaceAmp));
+			escaped=expr.Replace(escaped, new MatchEvaluator(this.ReplaceAmp));
 			XmlDocument doc=new XmlDocument();
 			
 			CustomResolver resolver=new CustomResolver();			
-			StringReader sr=new StringReader(cad);
+			StringReader sr=new StringReader(escaped);
 			XmlReaderSettings settings=new XmlReaderSettings();
 			settings.DtdProcessing=DtdProcessing.Parse;
 			settings.ValidationType=System.Xml.ValidationType.DTD;
@@ -392,7 +392,7 @@ namespace TULP2G.Protocol.OBEX
 			}
 			catch(Exception exp)
 			{				
-				throw new FrameworkException("",exp.ToString()+"\n"+cad);
+				throw new FrameworkException("",exp.ToString()+"\n"+escaped);
 			}
 			return doc.DocumentElement.FirstChild;
 		}
@@ -406,7 +406,7 @@ namespace TULP2G.Protocol.OBEX
 			if(status==enStatus.CONNECTED)
 				throw new Exception("Already connected");
 			status=enStatus.CONNECTING;
-			Connect frm=new Connect(0x10,(short)0x4006,ConvertBits.HexString2HexBytes(strUUID));
+			Connect frm=new Connect((byte)Frame.enOpVersion.VERSION,Frame.MAX_PACKAGE_SIZE+5,ConvertBits.HexString2HexBytes(strUUID));
 			Frame frmtosend=new Frame(frm);
 			comm.Send(frmtosend.GetFrame());
 			Frame response=new Frame();
