@@ -95,7 +95,7 @@ namespace TULP2G.Protocol.AT_ETSI
 				}
 				// Setting 12 decides whether running out of resends throws. When it is not "True",
 				// Execute returns normally and callers see an empty or partial response.
-				if (protocolPlugin.Settings[12].EnteredValue.ToString().Equals("True"))
+				if (protocolPlugin.Settings[(int)ProtocolPlugin.enOptions.RESENDERROR].EnteredValue.ToString().Equals("True"))
 					throw new AppTimeOutException("Response timeout at command " + req.Command);
 			}
 		}

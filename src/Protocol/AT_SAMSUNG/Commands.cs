@@ -75,7 +75,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				// A codec the phone accepts ends the method with success. A refused codec that the
 				// settings name is kept; with the setting "AUTO" it is removed from the list and the
 				// choice repeated.
-				if(protocolPlugin.Settings[3].Values[int.Parse(protocolPlugin.Settings[3].EnteredValue.ToString())].Equals("AUTO") == false)
+				if(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].Values[int.Parse(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].EnteredValue.ToString())].Equals("AUTO") == false)
 					return true;
 				for(int i = 0; i < cs.Count; i++) 
 				{
@@ -245,7 +245,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 		private bool CommandAvailable(Protocol p, string cmd)
 		{
 			bool bval = true;
-			if(protocolPlugin.Settings[10].EnteredValue.ToString().Equals("True")) 
+			if(protocolPlugin.Settings[(int)ProtocolPlugin.enOptions.PROBE].EnteredValue.ToString().Equals("True")) 
 			{
 				bval = false;
 				if(p == null && cmd == null)
@@ -285,19 +285,19 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 		/// </summary>
 		private string GetPrefCh(IList charSet) 
 		{
-			if(protocolPlugin.Settings[3].Values[int.Parse(protocolPlugin.Settings[3].EnteredValue.ToString())].Equals("GSM"))  
+			if(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].Values[int.Parse(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].EnteredValue.ToString())].Equals("GSM"))  
 			{
 				return "GSM";
 
 			}  
 
-			if(protocolPlugin.Settings[3].Values[int.Parse(protocolPlugin.Settings[3].EnteredValue.ToString())].Equals("UCS2")) 
+			if(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].Values[int.Parse(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].EnteredValue.ToString())].Equals("UCS2")) 
 			{
 				return "UCS2";
 
 			}
 
-			if(protocolPlugin.Settings[3].Values[int.Parse(protocolPlugin.Settings[3].EnteredValue.ToString())].Equals("HEX")) 
+			if(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].Values[int.Parse(protocolPlugin.Settings[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].EnteredValue.ToString())].Equals("HEX")) 
 			{
 				return "HEX";
 			}

@@ -109,7 +109,7 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 		{
 			base.Initialize();
 			string key = "Protocol.AT_SAMSUNG.ProtocolPlugin.Options.";
-			options[3] = new Option(options[3].Name, OptionType.LIST, 3, null, new string[] { "GSM", "UCS2", "HEX", "AUTO" });
+			options[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET] = new Option(options[(int)AT_ETSI.ProtocolPlugin.enOptions.CHARSET].Name, OptionType.LIST, 3, null, new string[] { "GSM", "UCS2", "HEX", "AUTO" });
 			options[(int)enOptions.PHONE] = new Option(Framework.GetLocalizedString(key + "Phone", "Read identity"), OptionType.TEXT, true, null);
 			options[(int)enOptions.SIM] = new Option(Framework.GetLocalizedString(key + "SIM", "Read SIM"), OptionType.TEXT, true, null);
 			options[(int)enOptions.NETWORK] = new Option(Framework.GetLocalizedString(key + "Network", "Read network"), OptionType.TEXT, true, null);

@@ -879,7 +879,7 @@ namespace TULP2G.Protocol.IRMC
             Get get = null;  
             if (! ConnectID) {
                 // nothing to send
-                get = new Get(0x01, name + '\0', true);
+                get = new Get((byte)Frame.enHeaderId.NAME, name + '\0', true);
             }
             else
             {
@@ -889,7 +889,7 @@ namespace TULP2G.Protocol.IRMC
                 // The 4 zero bytes fill the connection-id header when ConnectID is set. The name
                 // part is the same in both branches.
                 get = new Get((byte)Frame.enHeaderId.CONNECTION_ID, b, 
-                               0x01, name + '\0', true);
+                               (byte)Frame.enHeaderId.NAME, name + '\0', true);
             }
 
             Frame frame = new Frame(get);

@@ -253,12 +253,12 @@ namespace TULP2G.Protocol.OBEX
 			proc.CurrentProgress.MaxSteps=0;
 			Get package=null;
 			if(!ConnectID)
-				package=new Get(0x42,"x-obex/folder-listing\0",FolderBrowsingUCS2);
+				package=new Get((byte)Frame.enHeaderId.TYPE,"x-obex/folder-listing\0",FolderBrowsingUCS2);
 			else
 			{
 				byte[] constants;
 				constants=new byte[4];
-				package=new Get(0xCB,constants,0x42,"x-obex/folder-listing\0",FolderBrowsingUCS2);
+				package=new Get((byte)Frame.enHeaderId.CONNECTION_ID,constants,(byte)Frame.enHeaderId.TYPE,"x-obex/folder-listing\0",FolderBrowsingUCS2);
 			}
 			Frame frm=new Frame(package);
 			comm.Send(frm.GetFrame());
@@ -317,12 +317,12 @@ namespace TULP2G.Protocol.OBEX
 				proc.CurrentProgress.MaxSteps=1;
 			Get package=null;
 			if(!ConnectID)
-				package=new Get(0x01,file+"\0",true);
+				package=new Get((byte)Frame.enHeaderId.NAME,file+"\0",true);
 			else
 			{
 				byte[] constants;
 				constants=new byte[4];
-				package=new Get(0xCB,constants,0x01,file+"\0",true);
+				package=new Get((byte)Frame.enHeaderId.CONNECTION_ID,constants,(byte)Frame.enHeaderId.NAME,file+"\0",true);
 			}
 			Frame frm=new Frame(package);
 			comm.Send(frm.GetFrame());

@@ -116,7 +116,7 @@ namespace TULP2G.Protocol.OBEX
 
 		public void Reset()
 		{
-			options[1].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Status.Unknown","Unknown");
+			options[(int)enOptions.STATUS].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Status.Unknown","Unknown");
 		}
 		public bool IsReset
 		{
@@ -167,11 +167,11 @@ namespace TULP2G.Protocol.OBEX
 							 new Option(framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Options.Browse","Browse..."),OptionType.BUTTON,null, new ControlHandler(Browse)),
 							 new Option(framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Options.DTDFile","DTD file"),OptionType.TEXT,dir,null)
 						 };
-			CustomResolver.dtdUri = new Uri((string) Settings[4].EnteredValue);
+			CustomResolver.dtdUri = new Uri((string) Settings[(int)enOptions.DTDLOCATION].EnteredValue);
 		}
 		private bool StatusUpdate () 
 		{
-			Settings[1].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Options.Status.Unknown","Unknown");
+			Settings[(int)enOptions.STATUS].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Options.Status.Unknown","Unknown");
 			return false;
 		}
 
@@ -194,11 +194,11 @@ namespace TULP2G.Protocol.OBEX
 		{
 			OpenFileDialog dlg=new OpenFileDialog();
 			dlg.Filter="dtd files (*.dtd)|*.dtd";
-			dlg.InitialDirectory=System.IO.Path.GetDirectoryName((string)Settings[4].EnteredValue);
+			dlg.InitialDirectory=System.IO.Path.GetDirectoryName((string)Settings[(int)enOptions.DTDLOCATION].EnteredValue);
 			if(DialogResult.OK==dlg.ShowDialog())
 			{
-				Settings[4].EnteredValue=dlg.FileName;
-				CustomResolver.dtdUri = new Uri((string)Settings[4].EnteredValue);
+				Settings[(int)enOptions.DTDLOCATION].EnteredValue=dlg.FileName;
+				CustomResolver.dtdUri = new Uri((string)Settings[(int)enOptions.DTDLOCATION].EnteredValue);
 			}
 			StatusUpdate();
 			return false;
@@ -240,11 +240,11 @@ namespace TULP2G.Protocol.OBEX
 				if(!obex.Connect(uuid))
 					throw new FrameworkException("Protocol.OBEX.ProtocolPlugin.Run.FrameworkException.Unable","Unable to connect to the Obex service", TULP2G.Output.ErrorClass.NOTIFICATION, TULP2G.Output.ErrorSeverity.MEDIUM);
 				obex.Disconnect();
-				Settings[1].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Status.OK","Ok");
+				Settings[(int)enOptions.STATUS].EnteredValue=framework.GetLocalizedString("Protocol.OBEX.ProtocolPlugin.Status.OK","Ok");
 			}
 			catch(Exception exp)
 			{				
-				Settings[1].EnteredValue=framework.GetLocalizedString("",exp.Message);
+				Settings[(int)enOptions.STATUS].EnteredValue=framework.GetLocalizedString("",exp.Message);
 			}
 			finally
 			{
