@@ -95,7 +95,7 @@ namespace TULP2G.Conversion
 		}
 
 		#endregion
-		#region IOutputPlugin Members
+		#region IPlugin Members
 
 		/// <summary>
 		/// Returns the simple name of this plugin.

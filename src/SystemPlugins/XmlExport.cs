@@ -310,7 +310,7 @@ namespace TULP2G.SystemPlugins
 		}
 		#endregion
 
-		#region ISettingsProvider implementation
+		#region IPlugin settings implementation
 		/// <summary>
 		/// Displays and allows the configuration of the settings this plug-in
 		/// provides using the <see cref="Settings"/> property.

@@ -174,7 +174,7 @@ namespace TULP2G.Conversion.IRMC
 
 		#endregion
 
-		#region IOutputPlugin Members
+		#region IPlugin Members
 
 
         public bool CloseSettings(DialogResult dialogResult)

@@ -89,13 +89,10 @@ namespace TULP2G.Conversion.IRMC.Encoder
 
         }
 
-        #region ICodec Members
-
         public void SetCodec(string strCodec)
         {
             // Do nothing , no codec here
         }
-        #endregion
 
         #endregion
     }
