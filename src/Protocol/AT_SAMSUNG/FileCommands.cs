@@ -104,16 +104,16 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				do
 				{
 
-					StringBuilder parameterz = new StringBuilder();
-					parameterz.Append(@"\+FSDL:\ ?(?<parm1>[\d]*),""(?<name>[");
-					parameterz.Append(RegularExpr.name_reg);
-					parameterz.Append(@"]*)"",");
-					parameterz.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
-					parameterz.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),(?<parm8>[\d]*),");
-					parameterz.Append(@"""(?<parm9>["+RegularExpr.name_reg+@"]*)"",""(?<parm10>["+RegularExpr.name_reg+@"]*)"",""(?<parm11>["+RegularExpr.name_reg+@"]*)""");
+					StringBuilder replyPattern = new StringBuilder();
+					replyPattern.Append(@"\+FSDL:\ ?(?<parm1>[\d]*),""(?<name>[");
+					replyPattern.Append(RegularExpr.name_reg);
+					replyPattern.Append(@"]*)"",");
+					replyPattern.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
+					replyPattern.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),(?<parm8>[\d]*),");
+					replyPattern.Append(@"""(?<parm9>["+RegularExpr.name_reg+@"]*)"",""(?<parm10>["+RegularExpr.name_reg+@"]*)"",""(?<parm11>["+RegularExpr.name_reg+@"]*)""");
 
-					Regex rparameterz = new Regex(parameterz.ToString());
-					MatchCollection mcnlist = rparameterz.Matches(p.response.Data);
+					Regex replyRegex = new Regex(replyPattern.ToString());
+					MatchCollection mcnlist = replyRegex.Matches(p.response.Data);
 					foreach(Match rm in mcnlist)
 					{
 						strFiles.Add(rm.Groups["name"].Value);
@@ -166,22 +166,22 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 
 			if(p.response.HasData() == true)
 			{
-					StringBuilder parameterz = new StringBuilder();
-					parameterz.Append(@"\+FSDI:\ ?(?<parm1>[\d]*),""(?<name>[");
-					parameterz.Append(RegularExpr.name_reg);
-					parameterz.Append(@"]*)"",");
-					parameterz.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
-					parameterz.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),");
-					parameterz.Append(@"""(?<parm8>["+RegularExpr.name_reg+"]*)\",");
-					parameterz.Append(@"(?<parm9>[\d]*),(?<parm10>[\d]*),(?<parm11>[\d]*),");
-					parameterz.Append(@"""(?<parm12>["+RegularExpr.name_reg+@"]*)"",""(?<parm13>["+RegularExpr.name_reg+@"]*)"",""(?<parm14>["+RegularExpr.name_reg+@"]*)"",");
-					parameterz.Append(@"(?<parm15>[\d]*),(?<parm16>[\d]*),");
+					StringBuilder replyPattern = new StringBuilder();
+					replyPattern.Append(@"\+FSDI:\ ?(?<parm1>[\d]*),""(?<name>[");
+					replyPattern.Append(RegularExpr.name_reg);
+					replyPattern.Append(@"]*)"",");
+					replyPattern.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
+					replyPattern.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),");
+					replyPattern.Append(@"""(?<parm8>["+RegularExpr.name_reg+"]*)\",");
+					replyPattern.Append(@"(?<parm9>[\d]*),(?<parm10>[\d]*),(?<parm11>[\d]*),");
+					replyPattern.Append(@"""(?<parm12>["+RegularExpr.name_reg+@"]*)"",""(?<parm13>["+RegularExpr.name_reg+@"]*)"",""(?<parm14>["+RegularExpr.name_reg+@"]*)"",");
+					replyPattern.Append(@"(?<parm15>[\d]*),(?<parm16>[\d]*),");
 					// The trailing \s+ needs whitespace after the last field, so a record at the
 					// very end of the data is not matched.
-					parameterz.Append(@"""(?<parm17>["+RegularExpr.name_reg+@"]*)""\s+");
+					replyPattern.Append(@"""(?<parm17>["+RegularExpr.name_reg+@"]*)""\s+");
 
-					Regex rparameterz = new Regex(parameterz.ToString());
-					MatchCollection mcnlist = rparameterz.Matches(p.response.Data);
+					Regex replyRegex = new Regex(replyPattern.ToString());
+					MatchCollection mcnlist = replyRegex.Matches(p.response.Data);
 					foreach(Match rm in mcnlist)
 					{
 						strPaths.Add(rm.Groups["name"].Value);
@@ -215,15 +215,15 @@ namespace TULP2G.Protocol.AT_SAMSUNG
 				{
 					continue;
 				}
-				StringBuilder parameterz2 = new StringBuilder();
-				parameterz2.Append(@"\+FSFR:\ ?(?<parm1>[\d]*),""(?<name>[");
-				parameterz2.Append(RegularExpr.name_reg);
-				parameterz2.Append(@"]*)"",");
-				parameterz2.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
-				parameterz2.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),");
-				parameterz2.Append(@"""(?<parm8>["+RegularExpr.name_reg+@"]*)"",""(?<parm9>["+RegularExpr.name_reg+@"]*)"",""(?<parm10>["+RegularExpr.name_reg+@"]*)"",(?<parm11>[\d]*)");
+				StringBuilder replyPattern = new StringBuilder();
+				replyPattern.Append(@"\+FSFR:\ ?(?<parm1>[\d]*),""(?<name>[");
+				replyPattern.Append(RegularExpr.name_reg);
+				replyPattern.Append(@"]*)"",");
+				replyPattern.Append(@"(?<parm3>[\d]*),""(?<parm4>[" + RegularExpr.name_reg + @"]*)"",");
+				replyPattern.Append(@"(?<parm5>[\d]*),(?<parm6>[\d]*),(?<parm7>[\d]*),");
+				replyPattern.Append(@"""(?<parm8>["+RegularExpr.name_reg+@"]*)"",""(?<parm9>["+RegularExpr.name_reg+@"]*)"",""(?<parm10>["+RegularExpr.name_reg+@"]*)"",(?<parm11>[\d]*)");
 
-				Regex reg = new Regex(parameterz2.ToString());
+				Regex reg = new Regex(replyPattern.ToString());
 
 				Match m = reg.Match(p.response.Data);
 				// A reply without the header, such as an ERROR, gives an error item, and the next

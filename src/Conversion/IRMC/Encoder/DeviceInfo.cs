@@ -584,11 +584,11 @@ namespace TULP2G.Conversion.IRMC.Encoder
 
             // The dots are regex wildcards and the first match anywhere is removed. For example,
             // "Protocol.IRMC.ProtocolPlugin.GetDevInfo" gives "GetDevInfo".
-            Regex r_iecName = new Regex("Protocol.IRMC.ProtocolPlugin.");
-            string iecName = r_iecName.Replace(name, "");
+            Regex r_pluginPrefix = new Regex("Protocol.IRMC.ProtocolPlugin.");
+            string commandName = r_pluginPrefix.Replace(name, "");
 
             XmlElement COMMAND = curElement.OwnerDocument.CreateElement("Command");
-            COMMAND.InnerText = iecName;
+            COMMAND.InnerText = commandName;
 
             XmlElement MEANING = curElement.OwnerDocument.CreateElement("Meaning");
             MEANING.InnerText = meaning;

@@ -60,11 +60,11 @@ namespace TULP2G.Conversion.IRMC.Encoder
             System.Xml.XmlElement DATATYPE = curElement.OwnerDocument.CreateElement("DataType");
             DATATYPE.InnerText = dataType;
 
-            Regex r_iecName = new Regex("Protocol.IRMC.ProtocolPlugin.");
-            string iecName = r_iecName.Replace(name, "");
+            Regex r_pluginPrefix = new Regex("Protocol.IRMC.ProtocolPlugin.");
+            string commandName = r_pluginPrefix.Replace(name, "");
 
             System.Xml.XmlElement COMMAND = curElement.OwnerDocument.CreateElement("Command");
-            COMMAND.InnerText = iecName;
+            COMMAND.InnerText = commandName;
 
             System.Xml.XmlElement MEANING = curElement.OwnerDocument.CreateElement("Meaning");
             MEANING.InnerText = meaning;
