@@ -95,7 +95,7 @@ namespace TULP2G.Conversion
 	{
 		public string AlphaIdentifier;
 		public int RecordNumber;
-		public string DaillingNumberSccString;
+		public string DiallingNumberSscString;
 		public bool HasExtension1;
 		public int Extension1Record;
 
@@ -115,7 +115,7 @@ namespace TULP2G.Conversion
 				AdnFile adn = new AdnFile();
 				adn.RecordNumber = i + 1;
 				adn.AlphaIdentifier = SimCoding.Alpha(r, 0, x);
-				adn.DaillingNumberSccString = SimCoding.Number(r, x);
+				adn.DiallingNumberSscString = SimCoding.Number(r, x);
 				adn.HasExtension1 = r[x + 13] != 0xFF;
 				adn.Extension1Record = r[x + 13];
 				files.Add(adn);

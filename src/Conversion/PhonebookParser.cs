@@ -220,7 +220,7 @@ namespace TULP2G.Conversion
         {
             // The extension digits are appended after the main number, so the number reads in
             // ADN-then-EXT1 order.
-            String phoneNumber = adnFile.DaillingNumberSccString;
+            String phoneNumber = adnFile.DiallingNumberSscString;
             
             if (adnFile.HasExtension1)
             {

@@ -12,7 +12,7 @@ namespace TULP2G.Protocol
 	public class Aid
 	{
 		/// <summary>[10.3.1.2 / TS 131 102 Annex E.2] RID is 5 bytes long.</summary>
-		private const byte ridLenght = 5;
+		private const byte ridLength = 5;
 
 		/// <summary>The actual AID value read from the IC-Card's USIM application (refer to §10.3.1 of TS 131 102).
 		/// <para>The AID is a string of 9 to 16 bytes. The first five bytes identify the resource provider (RID), and the remaining eleven bytes are allocated by the resource provider itself.</para>
@@ -42,7 +42,7 @@ namespace TULP2G.Protocol
 					{
 						// The first five bytes are packed big-endian into a long, e.g. A0 00 00 00
 						// 87 gives 0xA000000087, which does not fit in an int.
-						_rid = (Rid)(bytesToLongEnum(typeof(Rid), _aid, 0, Aid.ridLenght));
+						_rid = (Rid)(bytesToLongEnum(typeof(Rid), _aid, 0, Aid.ridLength));
 					}
 					catch (FrameworkException ex)
 					{
@@ -85,11 +85,11 @@ namespace TULP2G.Protocol
 				if (_pix == null)
 				{
 					// Get PIX plus RFU bytes
-					byte pixLength = (byte)(_aid.Length - Aid.ridLenght);
+					byte pixLength = (byte)(_aid.Length - Aid.ridLength);
 					// An AID of 16 bytes gives an 11-byte PIX; Value must be set and at least five
 					// bytes long, or this throws.
 					_pix = new byte[pixLength];
-					for (byte i = Aid.ridLenght, k = 0; k < pixLength; i++, k++)
+					for (byte i = Aid.ridLength, k = 0; k < pixLength; i++, k++)
 						_pix[k] = _aid[i];
 				}
 				return _pix;

@@ -18,7 +18,7 @@ namespace TULP2G.Protocol
 	public abstract class Uicc
 	{
 
-		private const int ChunckSize = 200;
+		private const int ChunkSize = 200;
 		private const string EfDir = "3F00/2F00";
 
 
@@ -286,15 +286,15 @@ namespace TULP2G.Protocol
 				progress.SetStatusMessage("TULP2G.Protocol.SIM.RehabilitatingADN", "Rehabilitating EFadn...");
 
 				// Activate file
-				byte[] command = new byte[]{GetClassByte(Ins.ActivateFile),0x44,0x00,0x00,0x00}, actvateFileResponse = new byte[2];
+				byte[] command = new byte[]{GetClassByte(Ins.ActivateFile),0x44,0x00,0x00,0x00}, activateFileResponse = new byte[2];
 
 				try
 				{
 					_communicationPlugin.Send(command);
-					_communicationPlugin.Receive(ref actvateFileResponse, 2);
+					_communicationPlugin.Receive(ref activateFileResponse, 2);
 
 					// checks for sucessful completion
-					if (!(actvateFileResponse[0] == 0x90 || actvateFileResponse[0] == 0x91))
+					if (!(activateFileResponse[0] == 0x90 || activateFileResponse[0] == 0x91))
 						_framework.CreateItem("TULP2G.Protocol.SIM.ADNRehabilitated", "false", this.DataType, StorageTypes.Database, ItemTypes.Single);
 					else
 						_framework.CreateItem("TULP2G.Protocol.SIM.ADNRehabilitated", "true", this.DataType, StorageTypes.Database, ItemTypes.Single);
@@ -304,7 +304,7 @@ namespace TULP2G.Protocol
 				{
 					// The exception is swallowed only when the card had already answered with
 					// success and the error is not critical.
-					if (ex.Severity == ErrorSeverity.Critical || (!(actvateFileResponse[0] == 0x90 || actvateFileResponse[0] == 0x91))) throw;
+					if (ex.Severity == ErrorSeverity.Critical || (!(activateFileResponse[0] == 0x90 || activateFileResponse[0] == 0x91))) throw;
 				}
 			}
 		}
@@ -632,16 +632,16 @@ namespace TULP2G.Protocol
 		}
 
 		/// <summary>Reads a block from a file</summary>
-		private byte[] ReadBinary(string fileId, byte p1, byte p2, byte chuckSize)
+		private byte[] ReadBinary(string fileId, byte p1, byte p2, byte chunkSize)
 		{
-			return Read(fileId, Ins.ReadBinary, p1, p2, chuckSize);
+			return Read(fileId, Ins.ReadBinary, p1, p2, chunkSize);
 		}
 
-		private byte[] Read(string fileId, Ins instrucionCode, byte p1, byte p2, byte recordLength)
+		private byte[] Read(string fileId, Ins instructionCode, byte p1, byte p2, byte recordLength)
 		{
 			byte[] APDU = new byte[5];
-			APDU[0] = GetClassByte(instrucionCode);
-			APDU[1] = (byte)instrucionCode;
+			APDU[0] = GetClassByte(instructionCode);
+			APDU[1] = (byte)instructionCode;
 			APDU[2] = p1;
 			APDU[3] = p2;
 			APDU[4] = recordLength;
@@ -686,24 +686,24 @@ namespace TULP2G.Protocol
 			}
 		}
 
-		/// <summary>Reads a trasnparant file from the Uicc</summary>
+		/// <summary>Reads a transparent file from the Uicc</summary>
 		protected void ReadTransparantFile(string fileId, ref byte[] fileData, int fileSize, byte recordLength)
 		{
 			// Open Selected File
 			byte p1 = 0x00, p2 = 0x00;
 			fileData = new Byte[fileSize];
 			int i;
-			for (i = 0; i < fileSize / ChunckSize; i++)
+			for (i = 0; i < fileSize / ChunkSize; i++)
 			{
 				// Offset goes into P1 (high) and P2 (low), e.g. chunk 3 gives 600 = 0x0258.
-				ConvertBits.Int2TwoBytes(ref p1, ref p2, i * ChunckSize);
-				byte[] dataObject = ReadBinary(fileId, p1, p2, ChunckSize);
-				Array.Copy(dataObject, 0, fileData, i * ChunckSize, dataObject.Length);
+				ConvertBits.Int2TwoBytes(ref p1, ref p2, i * ChunkSize);
+				byte[] dataObject = ReadBinary(fileId, p1, p2, ChunkSize);
+				Array.Copy(dataObject, 0, fileData, i * ChunkSize, dataObject.Length);
 			}
-			ConvertBits.Int2TwoBytes(ref p1, ref p2, (fileSize / ChunckSize) * ChunckSize);
-			// Remainder fits a byte because ChunckSize is 200; 450 bytes gives two full chunks and
+			ConvertBits.Int2TwoBytes(ref p1, ref p2, (fileSize / ChunkSize) * ChunkSize);
+			// Remainder fits a byte because ChunkSize is 200; 450 bytes gives two full chunks and
 			// a 50-byte read at offset 400.
-			byte readrest = (byte)(fileSize % ChunckSize);
+			byte readrest = (byte)(fileSize % ChunkSize);
 			if (readrest > 0)
 			{
 				byte[] dataObject = ReadBinary(fileId, p1, p2, readrest);

@@ -111,7 +111,7 @@ namespace TULP2G.Conversion.IRMC.Encoder
 		public string ICL{ get{return icl;}}
 		public string IEL{ get{return iel;}}
 		public string LastUsedIndex{ get{return lastUsedIndex;}}
-		public string MaximunRecords{ get{return maximumRecords;}}
+		public string MaximumRecords{ get{return maximumRecords;}}
 		public string MCL{ get{return mcl;}}
 		public string MMHL{ get{return mmhl;}}
 		public string OCL{ get{return ocl;}}

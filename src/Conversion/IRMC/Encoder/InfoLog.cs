@@ -67,7 +67,7 @@ namespace TULP2G.Conversion.IRMC.Encoder
 				elLUIndex.InnerText = el.LastUsedIndex;
 				elInfoLog.AppendChild(elLUIndex);
 				XmlElement elMRecords = elInfoLog.OwnerDocument.CreateElement("Maximum-Records");
-				elMRecords.InnerText = el.MaximunRecords;
+				elMRecords.InnerText = el.MaximumRecords;
 				elInfoLog.AppendChild(elMRecords);
 				XmlElement elIEL = elInfoLog.OwnerDocument.CreateElement("IEL");
 				elIEL.InnerText = el.IEL;
