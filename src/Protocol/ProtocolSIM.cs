@@ -135,7 +135,7 @@ namespace TULP2G.Protocol
 		private bool Verified(AccessCondition pin)
 		{
 			byte[] reply = null;
-			comm.Send(new byte[] { 0x00, 0x20, 0x00, (byte)pin, 0x00 });
+			comm.Send(new byte[] { 0x00, (byte)Ins.Verify, 0x00, (byte)pin, 0x00 });
 			comm.Receive(ref reply, 2);
 			return reply[0] == 0x90;
 		}

@@ -286,7 +286,7 @@ namespace TULP2G.Protocol
 				progress.SetStatusMessage("TULP2G.Protocol.SIM.RehabilitatingADN", "Rehabilitating EFadn...");
 
 				// Activate file
-				byte[] command = new byte[]{GetClassByte(Ins.ActivateFile),0x44,0x00,0x00,0x00}, activateFileResponse = new byte[2];
+				byte[] command = new byte[]{GetClassByte(Ins.ActivateFile),(byte)Ins.ActivateFile,0x00,0x00,0x00}, activateFileResponse = new byte[2];
 
 				try
 				{

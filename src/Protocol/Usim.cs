@@ -356,7 +356,7 @@ namespace TULP2G.Protocol
       byte[] command = new byte[5];
       byte[] response = new byte[2];
       command[0] = GetClassByte(Ins.Verify);      // CLA. Class of the command
-      command[1] = 0x20;    // INS. Instruction code of the command
+      command[1] = (byte)Ins.Verify;    // INS. Instruction code of the command
       command[2] = 0x00;    // P1. Must be 00
       command[3] = (byte)accessCondition; // P2. Reference of the PIN to present
       command[4] = 0x00;    // LC. Length of the subsequent PIN value field
@@ -396,7 +396,7 @@ namespace TULP2G.Protocol
         byte[] command = new byte[13];
       byte[] response = new byte[2];
       command[0] = GetClassByte(Ins.Verify);      // CLA. Class of the command
-      command[1] = 0x20;    // INS. Instruction code of the command
+      command[1] = (byte)Ins.Verify;    // INS. Instruction code of the command
       command[2] = 0x00;    // P1. Must be 00
       command[3] = (byte)accessCondition; // P2. Reference of the PIN to present
       command[4] = 0x08;    // LC. Length of the subsequent PIN value field
@@ -480,7 +480,7 @@ namespace TULP2G.Protocol
         response = new byte[2];
         byte i = 0;
         command[i++] = GetClassByte(Ins.SelectFile);// CLA. Class of the command
-        command[i++] = 0xA4;// INS. Instruction code of the command
+        command[i++] = (byte)Ins.SelectFile;// INS. Instruction code of the command
         command[i++] = P1;  // P1. Selection characteristics
         command[i++] = P2;  // P2. Selection control parameters
         command[i++] = (byte)(id.Length); // LC. Number of bytes of file ID
@@ -508,7 +508,7 @@ namespace TULP2G.Protocol
         command = new byte[5];
         // Construct GET RESPONSE command
         command[0] = GetClassByte(Ins.GetResponse);// CLA. Class of the command
-        command[1] = 0xC0;  // INS. Instruction code of the command
+        command[1] = (byte)Ins.GetResponse;  // INS. Instruction code of the command
         command[2] = 0x00;  // P1. Must be 00
         command[3] = 0x00;  // P2. Must be 00
         // The second status byte of the SELECT gives the number of bytes the card holds; GET
@@ -528,7 +528,7 @@ namespace TULP2G.Protocol
         {
           // Construct GET RESPONSE command
           command[0] = GetClassByte(Ins.GetResponse);// CLA. Class of the command
-          command[1] = 0xC0;// INS. Instruction code of the command
+          command[1] = (byte)Ins.GetResponse;// INS. Instruction code of the command
           command[2] = 0x00;// P1. Must be 00
           command[3] = 0x00;// P2. Must be 00
           command[4] = response[1];// LC. Number of byted in response
@@ -762,7 +762,7 @@ namespace TULP2G.Protocol
       byte[] command = new byte[5];
       byte[] response = new byte[2];
       command[0] = GetClassByte(Ins.UnblockPin);    // CLA. Class of the command
-      command[1] = 0x2C;		// INS. Instruction code of the command
+      command[1] = (byte)Ins.UnblockPin;		// INS. Instruction code of the command
       command[2] = 0x00;		// P1. Must be 00
       command[3] = (byte)accessCondition;		// P2. Reference of the PIN to present
       command[4] = 0x00;    // LC. Length of the subsequent PIN value field
@@ -805,7 +805,7 @@ namespace TULP2G.Protocol
       byte[] command = new byte[21];
       byte[] response = new byte[2];
       command[0] = GetClassByte(Ins.UnblockPin);    // CLA. Class of the command
-      command[1] = 0x2C;		// INS. Instruction code of the command
+      command[1] = (byte)Ins.UnblockPin;		// INS. Instruction code of the command
       command[2] = 0x00;		// P1. Must be 00
       command[3] = (byte)accessCondition;		// P2. Reference of the PIN to present
       command[4] = 0x10;    // LC. Length of the subsequent PIN value field
@@ -983,7 +983,7 @@ namespace TULP2G.Protocol
       var response = new byte[2];
       byte i = 0;
       command[i++] = GetClassByte(Ins.SelectFile);// CLA. Class of the command
-      command[i++] = 0xA4; // INS. Instruction code of the command
+      command[i++] = (byte)Ins.SelectFile; // INS. Instruction code of the command
       command[i++] = 0x00;  // P1. Selection characteristics
       command[i++] = 0x0C;  // P2. Selection control parameters
       command[i++] = (byte)id.Length; // LC. Number of bytes of file ID
