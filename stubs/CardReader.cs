@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.IO;
 using TULP2G.Input;
+using TULP2G.Protocol;
 using TULP2G.Toolkit;
 
 namespace TULP2G.Communication
@@ -109,15 +110,15 @@ namespace TULP2G.Communication
 			}
 			byte[] data = new byte[apdu.Length > 5 ? apdu.Length - 5 : 0];
 			Array.Copy(apdu, apdu.Length - data.Length, data, 0, data.Length);
-			switch (apdu[1])
+			switch ((Ins)apdu[1])
 			{
-				case 0xA4: reply = Select(gsm, apdu[2], apdu[3], data); break;
-				case 0xC0: reply = Join(pendingResponse, Sw(0x90, 0x00)); break;
-				case 0xB0: reply = Read(gsm, false, (apdu[2] << 8) | apdu[3], apdu[4]); break;
-				case 0xB2: reply = Read(gsm, true, apdu[2], apdu[4]); break;
-				case 0x20: reply = Verify(gsm, data); break;
-				case 0x2C: reply = Unblock(gsm, data); break;
-				case 0x44:
+				case Ins.SelectFile: reply = Select(gsm, apdu[2], apdu[3], data); break;
+				case Ins.GetResponse: reply = Join(pendingResponse, Sw(0x90, 0x00)); break;
+				case Ins.ReadBinary: reply = Read(gsm, false, (apdu[2] << 8) | apdu[3], apdu[4]); break;
+				case Ins.ReadRecord: reply = Read(gsm, true, apdu[2], apdu[4]); break;
+				case Ins.Verify: reply = Verify(gsm, data); break;
+				case Ins.UnblockPin: reply = Unblock(gsm, data); break;
+				case Ins.ActivateFile:
 					if (currentEf != null)
 						currentEf.Activated = true;
 					reply = Sw(0x90, 0x00);

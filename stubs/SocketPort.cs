@@ -69,11 +69,11 @@ namespace TULP2G.Communication
 					break;
 				case 0x81:
 					connected = false;
-					reply = Frame.Packet(0xA0, new byte[0], new byte[0]);
+					reply = Frame.Packet((byte)Frame.enFrameType.SUCCESS, new byte[0], new byte[0]);
 					break;
 				case 0xFF:
 					pending = null;
-					reply = Frame.Packet(0xA0, new byte[0], new byte[0]);
+					reply = Frame.Packet((byte)Frame.enFrameType.SUCCESS, new byte[0], new byte[0]);
 					break;
 				case 0x85:
 					reply = Frame.Packet(SetPath(data[3], Frame.FindHeader(data, headers, (byte)Frame.enHeaderId.NAME)), new byte[0], new byte[0]);
@@ -112,7 +112,7 @@ namespace TULP2G.Communication
 			currentFolder = "";
 			packetSize = Math.Min(OwnPacketSize, (request[5] << 8) | request[6]);
 			byte[] connectionId = new byte[] { 0, 0, 0, (byte)connections++ };
-			return Frame.Packet(0xA0, new byte[] { 0x10, 0x00, (byte)(packetSize >> 8), (byte)packetSize },
+			return Frame.Packet((byte)Frame.enFrameType.SUCCESS, new byte[] { (byte)Frame.enOpVersion.VERSION, 0x00, (byte)(packetSize >> 8), (byte)packetSize },
 				target == null ? new byte[0] : Frame.Join(
 					Frame.Header((byte)Frame.enHeaderId.CONNECTION_ID, connectionId),
 					Frame.Header((byte)Frame.enHeaderId.WHO, target)));
