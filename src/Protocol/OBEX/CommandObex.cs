@@ -239,9 +239,9 @@ namespace TULP2G.Protocol.OBEX
 				response.SetFrame(data);
 				if(response.FrameType==Frame.enFrameType.OK_FINAL_BIT_SET)
 				{
-					object pathList=stPath.ToArray();
-					for(int cont=((object[])pathList).GetLength(0)-1; cont>=0;cont--)
-						SetPath(((object[])pathList)[cont].ToString());
+					object[] pathList=stPath.ToArray();
+					for(int cont=pathList.GetLength(0)-1; cont>=0;cont--)
+						SetPath(pathList[cont].ToString());
 					return true;
 				}				
 			}
