@@ -93,8 +93,8 @@ namespace TULP2G.Protocol.AT_ETSI
 					if (resp.Execute(this))
 						return;
 				}
-				// Setting 12 decides whether running out of resends throws. When it is not "True",
-				// Execute returns normally and callers see an empty or partial response.
+				// The setting RESENDERROR decides whether running out of resends throws. When it is
+				// not "True", Execute returns normally and callers see an empty or partial response.
 				if (protocolPlugin.Settings[(int)ProtocolPlugin.enOptions.RESENDERROR].EnteredValue.ToString().Equals("True"))
 					throw new AppTimeOutException("Response timeout at command " + req.Command);
 			}

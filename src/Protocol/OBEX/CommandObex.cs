@@ -371,13 +371,13 @@ namespace TULP2G.Protocol.OBEX
 			if(data==null)
 				return null;
 
-			string escaped=System.Text.Encoding.UTF8.GetString(data);
+			string listing=System.Text.Encoding.UTF8.GetString(data);
 			Regex expr=new Regex("name=\"(?<name>[\\w\\d]*&[\\.\\w\\d]*)\"");			
-			escaped=expr.Replace(escaped, new MatchEvaluator(this.ReplaceAmp));
+			listing=expr.Replace(listing, new MatchEvaluator(this.ReplaceAmp));
 			XmlDocument doc=new XmlDocument();
 			
 			CustomResolver resolver=new CustomResolver();			
-			StringReader sr=new StringReader(escaped);
+			StringReader sr=new StringReader(listing);
 			XmlReaderSettings settings=new XmlReaderSettings();
 			settings.DtdProcessing=DtdProcessing.Parse;
 			settings.ValidationType=System.Xml.ValidationType.DTD;
@@ -392,7 +392,7 @@ namespace TULP2G.Protocol.OBEX
 			}
 			catch(Exception exp)
 			{				
-				throw new FrameworkException("",exp.ToString()+"\n"+escaped);
+				throw new FrameworkException("",exp.ToString()+"\n"+listing);
 			}
 			return doc.DocumentElement.FirstChild;
 		}
